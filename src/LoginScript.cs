@@ -29,6 +29,7 @@ public class LoginScript : MonoBehaviour
     private int retry = 0;
     private string email;
     private bool autologin = false;
+    [SerializeField]
     private string server_ip = "203.0.113.10";
 
     private void Awake()

@@ -131,7 +131,7 @@ public class ProfileScript : MonoBehaviour
         reconnect = true;
     }
 
-    private void Ws_OnError(object sender, ErrorEventArgs e)
+    private void Ws_OnError(object sender, WebSocketSharp.ErrorEventArgs e)
     {
 
     }

@@ -150,7 +150,7 @@ public class ReflinksScript : MonoBehaviour
         }
     }
 
-    private void Ws_OnError(object sender, ErrorEventArgs e)
+    private void Ws_OnError(object sender, WebSocketSharp.ErrorEventArgs e)
     {
         
     }

@@ -205,7 +205,7 @@ public class ShopScript : MonoBehaviour {
         }
         yield break;
     }
-    private void Ws_OnError(object sender, ErrorEventArgs e) {
+    private void Ws_OnError(object sender, WebSocketSharp.ErrorEventArgs e) {
     }
 
     static Predicate<ServerData> rm;
