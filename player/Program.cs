@@ -112,17 +112,24 @@ namespace Player
             if (!go.activeInHierarchy) return;
             path = path.Length == 0 ? go.name : path + "/" + go.name;
             string Colour(Color c) { return c == Color.white ? "" : " (" + c + ")"; }
+            if (go.name.ToLowerInvariant().Contains("panel") && go.GetComponents<Component>().Length == 1) EngineLoop.Log(path + ": [panel]");
             foreach (var c in go.GetComponents<Component>())
             {
                 if (c is Text text && text.text.Length > 0) EngineLoop.Log(path + ": \"" + text.text + "\"" + Colour(text.color));
-                else if (c is Button b) EngineLoop.Log(path + ": [button" + (b.interactable ? "" : ", not interactable") + "]" + (b.image != null ? Colour(b.image.color) : ""));
+                else if (c is Button b) EngineLoop.Log(path + ": [button" + (b.interactable ? "" : ", not interactable") + "]" + (b.image != null ? Colour(b.image.color) + (b.image.sprite != null ? " " + b.image.sprite.name : "") : ""));
                 else if (c is InputField input) EngineLoop.Log(path + ": [input] \"" + input.text + "\"");
                 else if (c is Slider slider) EngineLoop.Log(path + ": [slider] " + slider.value.ToString("0.00", CultureInfo.InvariantCulture));
                 else if (c is Image img && go.GetComponent<Button>() == null && (img.sprite != null || img.fillAmount < 1f || img.color != Color.white || !img.enabled))
                     EngineLoop.Log(path + ": [image" + (img.enabled ? "" : ", hidden") + "]" + (img.sprite != null ? " " + img.sprite.name : "")
                         + (img.fillAmount < 1f ? " fill " + img.fillAmount.ToString("0.00", CultureInfo.InvariantCulture) : "") + Colour(img.color));
             }
-            for (int i = 0; i < t.childCount; i++) Show(t.GetChild(i), path);
+            var children = Enumerable.Range(0, t.childCount).Select(t.GetChild).ToList();
+            if (children.Count > 8 && children.All(c => c.gameObject.name == children[0].gameObject.name))
+            {
+                var texts = children.Where(c => c.gameObject.activeInHierarchy).Select(c => c.gameObject.GetComponentsInChildren<Text>(false).FirstOrDefault(x => x.text.Length > 0)?.text ?? "-");
+                EngineLoop.Log(path + "/" + children[0].gameObject.name + " x" + children.Count + ": " + string.Join(" ", texts));
+            }
+            else foreach (var child in children) Show(child, path);
         }
 
         static int Main(string[] args)

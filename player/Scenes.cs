@@ -115,7 +115,7 @@ namespace Player
                 var host = parents.TryGetValue(f.Name, out var p) && made.TryGetValue(p, out parent) ? parent : root;
                 var value = f.GetValue(script);
                 if (f.FieldType == typeof(string) && f.Name == "server_ip") f.SetValue(script, ServerAddress);
-                else if (f.FieldType == typeof(float)) f.SetValue(script, f.Name == "xInterval" ? 1f : 0.02f);
+                else if (f.FieldType == typeof(float)) f.SetValue(script, f.Name == "xInterval" ? 1f : 0.01f);
                 else if (f.FieldType == typeof(bool) && f.Name == "moveXaxisMinimum") f.SetValue(script, true);
                 else if (f.FieldType.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType.GetElementType()))
                 {

@@ -43,6 +43,7 @@ namespace Tests
         {
             EngineLoop.Reset();
             GlobalControl.Instance = null;
+            GooglePlayGames.PlayGamesPlatform.Instance.SignOut();
             EngineLoop.Output = Output;
             Game = new Player.Game(Address, Data);
             Game.Wait(0.05);

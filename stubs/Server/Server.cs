@@ -28,7 +28,8 @@ namespace GameServerStandIn
         public string DataFolder = AppDomain.CurrentDomain.BaseDirectory;
         readonly Dictionary<string, UserData> accounts = new Dictionary<string, UserData>();
         readonly WebSocketServer ws;
-        readonly List<IDisposable> timers = new List<IDisposable>();
+        readonly Dictionary<string, Table> tables = new Dictionary<string, Table>();
+        public Table Table(string type) { return tables[type]; }
 
         public GameServer(string address)
         {
@@ -53,12 +54,14 @@ namespace GameServerStandIn
             foreach (var type in Types)
                 ws.AddWebSocketService("/" + type, () => Services.Create(type, this));
             ws.Start();
-            foreach (var table in Tables.Create(this)) timers.Add(table);
+            tables["Crash"] = new CrashTable(this);
+            tables["Roulette"] = new RouletteTable(this);
+            tables["Jackpot"] = new JackpotTable(this);
         }
 
         public void Stop()
         {
-            foreach (var t in timers) t.Dispose();
+            foreach (var t in tables.Values) t.Dispose();
             ws.Stop();
         }
 
@@ -87,7 +90,40 @@ namespace GameServerStandIn
             return a;
         }
 
-        internal IEnumerable<UserData> Accounts() { return accounts.Values; }
+        /// <summary>What the server keeps of an account beside its UserData.</summary>
+        public class AccountState
+        {
+            public readonly List<InventoryItem> Inventory = new List<InventoryItem>();
+            public readonly HashSet<string> UsedCodes = new HashSet<string>();
+            public MineRound Mines;
+            public bool[] MineBombs;
+            public ScratchRound Scratch;
+            public int[] Ticket;
+        }
+        readonly Dictionary<string, AccountState> states = new Dictionary<string, AccountState>();
+        public AccountState State(UserData account)
+        {
+            AccountState s;
+            if (!states.TryGetValue(account.google_id, out s)) states[account.google_id] = s = new AccountState();
+            return s;
+        }
+
+        public readonly Dictionary<string, Reflink> RefCodes = new Dictionary<string, Reflink>();
+        List<Item> stock;
+        Dictionary<string, int> codes;
+        public List<Item> Stock() { return stock ?? (stock = JsonConvert.DeserializeObject<List<Item>>(File.ReadAllText(Path.Combine(DataFolder, "stock.json")))); }
+        public Dictionary<string, int> CodeFile() { return codes ?? (codes = JsonConvert.DeserializeObject<Dictionary<string, int>>(File.ReadAllText(Path.Combine(DataFolder, "codes.json")))); }
+
+        /// <summary>The avatars' names, in the order of the game's avatar sprites.</summary>
+        public static string[] AvatarNames()
+        {
+            return Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "avatars"))
+                .Select(Path.GetFileNameWithoutExtension).OrderBy(n => n, StringComparer.OrdinalIgnoreCase).ToArray();
+        }
+
+        /// <summary>The words the game's scripts look for in a reply; no other value may hold one.</summary>
+        static readonly string[] words = { "get", "update", "end", "start", "confirm", "items", "servers", "inforef", "cashout", "sold", "successcode", "failed" };
+        public static bool HasProtocolWord(string text) { return words.Any(w => text.ToLowerInvariant().Contains(w)); }
 
         internal string ServerListJson()
         {

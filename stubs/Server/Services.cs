@@ -9,19 +9,17 @@ namespace GameServerStandIn
         {
             switch (type)
             {
-                default: return new Unavailable(s);
+                case "Coinflip": return new Coinflip(s);
+                case "Dice": return new Dice(s);
+                case "Mines": return new Mines(s);
+                case "Scratch": return new Scratch(s);
+                case "Shop": return new Shop(s);
+                case "Inventory": return new Inventory(s);
+                case "Free": return new Free(s);
+                case "Codes": return new Codes(s);
+                case "Reflinks": return new Reflinks(s);
+                default: return new TableService(s, s.Table(type));
             }
         }
-    }
-
-    class Unavailable : Service
-    {
-        public Unavailable(GameServer s) : base(s) { }
-        protected override void Handle(UserData msg, UserData account) { Send("failed"); }
-    }
-
-    static class Tables
-    {
-        public static IEnumerable<IDisposable> Create(GameServer s) { yield break; }
     }
 }
