@@ -115,7 +115,7 @@ namespace Player
             if (go.name.ToLowerInvariant().Contains("panel") && go.GetComponents<Component>().Length == 1) EngineLoop.Log(path + ": [panel]");
             foreach (var c in go.GetComponents<Component>())
             {
-                if (c is Text text && text.text.Length > 0) EngineLoop.Log(path + ": \"" + text.text + "\"" + Colour(text.color));
+                if (c is Text text && !string.IsNullOrEmpty(text.text)) EngineLoop.Log(path + ": \"" + text.text + "\"" + Colour(text.color));
                 else if (c is Button b) EngineLoop.Log(path + ": [button" + (b.interactable ? "" : ", not interactable") + "]" + (b.image != null ? Colour(b.image.color) + (b.image.sprite != null ? " " + b.image.sprite.name : "") : ""));
                 else if (c is InputField input) EngineLoop.Log(path + ": [input] \"" + input.text + "\"");
                 else if (c is Slider slider) EngineLoop.Log(path + ": [slider] " + slider.value.ToString("0.00", CultureInfo.InvariantCulture));
@@ -126,8 +126,10 @@ namespace Player
             var children = Enumerable.Range(0, t.childCount).Select(t.GetChild).ToList();
             if (children.Count > 8 && children.All(c => c.gameObject.name == children[0].gameObject.name))
             {
-                var texts = children.Where(c => c.gameObject.activeInHierarchy).Select(c => c.gameObject.GetComponentsInChildren<Text>(false).FirstOrDefault(x => x.text.Length > 0)?.text ?? "-");
-                EngineLoop.Log(path + "/" + children[0].gameObject.name + " x" + children.Count + ": " + string.Join(" ", texts));
+                var texts = children.Where(c => c.gameObject.activeInHierarchy).Select(c => c.gameObject.GetComponentsInChildren<Text>(false).FirstOrDefault(x => !string.IsNullOrEmpty(x.text))?.text ?? "-");
+                var at = t.localPosition;
+                EngineLoop.Log(path + "/" + children[0].gameObject.name + " x" + children.Count + ": " + string.Join(" ", texts)
+                    + (at.x != 0 || at.y != 0 ? " (at " + at + ")" : ""));
             }
             else foreach (var child in children) Show(child, path);
         }

@@ -161,6 +161,7 @@ namespace Player
             }
             if (type == typeof(Button)) return go.GetComponent<Button>();
             if (name == "graphGO") go.AddComponent<WMG_Axis_Graph>();
+            if (System.Text.RegularExpressions.Regex.IsMatch(name, "^panel[0-9]$")) go.AddComponent<Image>();
             if (name.Contains("Panel") && (name.Contains("Inform") || name.Contains("Adblock")) || hidden.Contains(name)) go.SetActive(false);
             return go;
         }

@@ -88,7 +88,7 @@ namespace GameServerStandIn
         }
     }
 
-    class Scratch : Service
+    public class Scratch : Service
     {
         public const int Price = 500, Picks = 3, Times = 10;
         static readonly int[] numbers = { 100, 200, 500, 1000 };

@@ -175,7 +175,7 @@ namespace UnityEngine
             catch (Exception e)
             {
                 while (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
-                Log(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
+                Log(e.GetType().Name + ": " + e.Message + " " + (e.StackTrace ?? "").Split('\n')[0].Trim());
             }
         }
 
