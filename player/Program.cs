@@ -124,11 +124,11 @@ namespace Player
                         + (img.fillAmount < 1f ? " fill " + img.fillAmount.ToString("0.00", CultureInfo.InvariantCulture) : "") + Colour(img.color));
             }
             var children = Enumerable.Range(0, t.childCount).Select(t.GetChild).ToList();
-            if (children.Count > 8 && children.All(c => c.gameObject.name == children[0].gameObject.name))
+            if (children.Count > 8 && children.All(c => c.childCount > 0 || c.gameObject.GetComponent<Image>() != null) && !children.Any(c => c.gameObject.GetComponent<Button>() != null))
             {
                 var texts = children.Where(c => c.gameObject.activeInHierarchy).Select(c => c.gameObject.GetComponentsInChildren<Text>(false).FirstOrDefault(x => !string.IsNullOrEmpty(x.text))?.text ?? "-");
                 var at = t.localPosition;
-                EngineLoop.Log(path + "/" + children[0].gameObject.name + " x" + children.Count + ": " + string.Join(" ", texts)
+                EngineLoop.Log(path + "/" + children.Count + " items: " + string.Join(" ", texts)
                     + (at.x != 0 || at.y != 0 ? " (at " + at + ")" : ""));
             }
             else foreach (var child in children) Show(child, path);
