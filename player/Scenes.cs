@@ -65,7 +65,7 @@ namespace Player
             loading.AddComponent<TextLoading>();
             foreach (var t in new[] { typeof(ButtonShowBanner), typeof(ButtonHideBanner), typeof(ButtonDestroyBanner), typeof(ButtonShowInterstitial),
                 typeof(ButtonShowRewardedVideo), typeof(ButtonShowVideoIntertitial), typeof(ButtonReloadScene) })
-                Button(root, t.Name).AddComponent(t);
+                WithText(Button(root, t.Name)).AddComponent(t);
         }
 
         /// <summary>A list template: inactive, under the list's content, carrying its button script.</summary>
