@@ -1,6 +1,6 @@
 // The start: does Unity's part for the game's scripts. It builds each scene on load, runs the
 // frames in real time, takes the player's commands on standard input and prints what the screen
-// would show. Usage: Player.exe [--server ADDRESS] [--data FOLDER]
+// would show. Usage: Player.exe [--server ADDRESS] [--data FOLDER] [--version VERSION]
 using System;
 using System.Collections.Concurrent;
 using System.Globalization;
@@ -141,6 +141,7 @@ namespace Player
             {
                 if (args[i] == "--server") server = args[i + 1];
                 else if (args[i] == "--data") data = args[i + 1];
+                else if (args[i] == "--version") Application.version = args[i + 1];
             }
             var lines = new BlockingCollection<string>();
             new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.Add("quit"); }) { IsBackground = true }.Start();

@@ -86,13 +86,11 @@ namespace Tests
                     s.Until(() => EngineLoop.ActiveScene == scene);
                     s.Game.Wait(0.1);
                     if (scene != "GamesMenuScene") Assert.Contains("[ads] HideBanner", s.Output.ToString());
-                    s.Run("escape");
-                    s.Until(() => EngineLoop.ActiveScene == "MenuScene");
+                    s.Back();
                 }
                 Assert.Equal(subscribed, Subscribers());
 
-                s.Run("call ButtonClick GamesMenuScene");
-                s.Until(() => EngineLoop.ActiveScene == "GamesMenuScene");
+                s.Open("GamesMenuScene");
                 s.Output.GetStringBuilder().Clear();
                 s.Run("click Coinflip");
                 s.Until(() => EngineLoop.ActiveScene == "CoinflipScene");

@@ -19,7 +19,7 @@ namespace Tests
         {
             get
             {
-                if (server == null) { server = new GameServer(Address) { BetSeconds = 4, PauseSeconds = 6 }; server.Start(); }
+                if (server == null) { server = new GameServer(Address) { BetSeconds = 4, PauseSeconds = 7 }; server.Start(); }
                 return server;
             }
         }
@@ -61,13 +61,50 @@ namespace Tests
 
         public void Run(string command) { Assert.True(Game.Execute(command)); }
 
+        /// <summary>Opens a scene from the menu, as its button does.</summary>
+        public void Open(string scene)
+        {
+            Run("call ButtonClick " + scene);
+            Until(() => EngineLoop.ActiveScene == scene);
+        }
+
+        /// <summary>Escape, back to the scene named.</summary>
+        public void Back(string scene = "MenuScene")
+        {
+            Run("escape");
+            Until(() => EngineLoop.ActiveScene == scene);
+        }
+
+        /// <summary>Logs in and opens a game from the games list.</summary>
+        public static Session Playing(string game)
+        {
+            var s = new Session().LoggedIn();
+            s.Open("GamesMenuScene");
+            s.Run("click " + game);
+            s.Until(() => EngineLoop.ActiveScene.StartsWith(game));
+            s.Game.Wait(0.5);
+            return s;
+        }
+
+        /// <summary>Waits for the inform panel, reads it and closes it.</summary>
+        public string Inform(UnityEngine.UI.Text text, GameObject panel)
+        {
+            Until(() => panel.activeSelf);
+            var said = text.text;
+            Run("call InformButton");
+            Game.Wait(0.05);
+            return said;
+        }
+
+        public int ServerPoints { get { lock (Server.Sync) return Server.Find(Id).points; } }
+
         /// <summary>Runs frames until the condition holds; fails after the timeout.</summary>
         public void Until(Func<bool> condition, double seconds = 8)
         {
             var end = DateTime.UtcNow.AddSeconds(seconds);
             while (!condition())
             {
-                Assert.True(DateTime.UtcNow < end, "timed out; the player printed:\n" + Output);
+                Assert.True(DateTime.UtcNow < end, "timed out at " + Environment.StackTrace.Split('\n').Skip(2).FirstOrDefault() + "; the player printed:\n" + Output);
                 Game.Wait(0.02);
             }
         }
@@ -75,8 +112,13 @@ namespace Tests
         public static T Script<T>() where T : MonoBehaviour { return UnityEngine.Object.FindObjectOfType<T>(); }
         public static UserData User { get { return GlobalControl.Instance.User; } }
 
+        /// <summary>Closes the sockets that the scene's scripts left open, so that a later test gets none of their messages.</summary>
         public void Dispose()
         {
+            foreach (var root in EngineLoop.Roots())
+                foreach (var script in root.GetComponentsInChildren<MonoBehaviour>(true))
+                    foreach (var f in script.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic))
+                        if (f.GetValue(script) is WebSocketSharp.WebSocket ws) ws.Close();
             EngineLoop.Reset();
             EngineLoop.Output = Console.Out;
             try { Directory.Delete(Data, true); } catch (IOException) { }

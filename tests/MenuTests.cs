@@ -10,12 +10,6 @@ namespace Tests
 {
     public class MenuTests
     {
-        static void Load(Session s, string scene)
-        {
-            s.Run("call ButtonClick " + scene);
-            s.Until(() => EngineLoop.ActiveScene == scene);
-        }
-
         [Fact]
         public void MenuShowsPointsCountdownUpdatePanelAndOpensEachScene()
         {
@@ -40,9 +34,8 @@ namespace Tests
                     {
                         s.Run("call ButtonClick MenuScene");
                         s.Until(() => EngineLoop.ActiveScene == "MenuScene");
-                        Load(s, scene);
-                        s.Run("escape");
-                        s.Until(() => EngineLoop.ActiveScene == "MenuScene");
+                        s.Open(scene);
+                        s.Back();
                     }
                     s.Run("call ButtonFacebookClick");
                     Assert.Contains("[OpenURL] https://www.facebook.com/bulletshotapp/", s.Output.ToString());
@@ -58,22 +51,19 @@ namespace Tests
         {
             using (var s = new Session().LoggedIn())
             {
-                Load(s, "GamesMenuScene");
+                s.Open("GamesMenuScene");
                 var labels = UnityEngine.Object.FindObjectOfType<GamesMenuScript>().GameBtn.transform.parent.GetComponentInChildren<Transform>()
                     .gameObject.GetComponentsInChildren<GameButton>(false).Select(b => b.ButtonText.text).ToArray();
                 Assert.Equal(new[] { "Coinflip", "Crash", "Dice", "Jackpot", "Mines", "Roulette", "Scratch" }, labels);
                 s.Run("click Dice");
                 s.Until(() => EngineLoop.ActiveScene == "DiceScene");
                 Assert.Equal("ws://" + Address + ":9999/Dice", GlobalControl.Instance.current_server_ip);
-                s.Run("escape");
-                s.Until(() => EngineLoop.ActiveScene == "GamesMenuScene");
+                s.Back("GamesMenuScene");
                 s.Run("call ProfilClick");
                 s.Until(() => EngineLoop.ActiveScene == "ProfileScene");
-                s.Run("escape");
-                s.Until(() => EngineLoop.ActiveScene == "MenuScene");
-                Load(s, "GamesMenuScene");
-                s.Run("escape");
-                s.Until(() => EngineLoop.ActiveScene == "MenuScene");
+                s.Back();
+                s.Open("GamesMenuScene");
+                s.Back();
             }
         }
 
@@ -82,7 +72,7 @@ namespace Tests
         {
             using (var s = new Session().LoggedIn())
             {
-                Load(s, "ProfileScene");
+                s.Open("ProfileScene");
                 var profile = Script<ProfileScript>();
                 Assert.Equal(User.name, profile.username.text);
                 Assert.Equal("tester@example.com", profile.email.text);
@@ -99,13 +89,11 @@ namespace Tests
                 Assert.Equal("Successfully changed avatar", picker.InformText.text);
                 Assert.Equal(GameServer.AvatarNames()[5], picker.avatar.sprite.name);
 
-                s.Run("escape");
-                s.Until(() => EngineLoop.ActiveScene == "MenuScene");
-                Load(s, "ProfileScene");
+                s.Back();
+                s.Open("ProfileScene");
                 s.Game.Wait(0.1);
                 Assert.Equal(GameServer.AvatarNames()[5], Script<ProfileScript>().avatar.GetComponent<Button>().image.sprite.name);
-                s.Run("escape");
-                s.Until(() => EngineLoop.ActiveScene == "MenuScene");
+                s.Back();
             }
         }
 
@@ -114,13 +102,13 @@ namespace Tests
         {
             using (var s = new Session().LoggedIn())
             {
-                Load(s, "FreeScene");
+                s.Open("FreeScene");
                 s.Until(() => EngineLoop.ActiveScene == "MenuScene");
                 Assert.Equal(10000 + Free.Reward, User.points);
                 s.Game.Wait(0.1);
                 Assert.False(Script<MenuScript>().coins_button.GetComponent<Button>().interactable);
 
-                Load(s, "FreeScene");
+                s.Open("FreeScene");
                 var free = Script<FreeScript>();
                 s.Until(() => free.InformPanel.activeSelf);
                 Assert.Equal("FreeScene", EngineLoop.ActiveScene);

@@ -9,38 +9,17 @@ namespace Tests
 {
     public class RoundGameTests
     {
-        static Session Game(string name)
-        {
-            var s = new Session().LoggedIn();
-            s.Run("call ButtonClick GamesMenuScene");
-            s.Until(() => EngineLoop.ActiveScene == "GamesMenuScene");
-            s.Run("click " + name);
-            s.Until(() => EngineLoop.ActiveScene == name + "Scene");
-            return s;
-        }
-
-        static string Inform(Session s, Text text, GameObject panel)
-        {
-            s.Until(() => panel.activeSelf);
-            var said = text.text;
-            s.Run("call InformButton");
-            s.Game.Wait(0.05);
-            return said;
-        }
-
         static void UntilBettingOpens(Session s, string type)
         {
-            s.Until(() => !Server.Table(type).Open, 12);
-            s.Until(() => Server.Table(type).Open, 12);
+            s.Until(() => !Server.Table(type).Open, 20);
+            s.Until(() => Server.Table(type).Open, 20);
             s.Game.Wait(0.3);
         }
-
-        static int ServerPoints(Session s) { lock (Server.Sync) return Server.Find(s.Id).points; }
 
         [Fact]
         public void CrashTakesABetAndPaysWhenTheCurvePassesTheMultiplier()
         {
-            using (var s = Game("Crash"))
+            using (var s = Playing("Crash"))
             {
                 var crash = Script<CrashScript>();
                 UntilBettingOpens(s, "Crash");
@@ -48,14 +27,14 @@ namespace Tests
                 s.Run("type textboxpoints 100");
                 s.Run("type textboxmultipler 1");
                 s.Run("call BetButton_Click");
-                Assert.Equal("You must set more than 1.00", Inform(s, crash.InformText, crash.InformPanel));
+                Assert.Equal("You must set more than 1.00", s.Inform(crash.InformText, crash.InformPanel));
                 s.Run("type textboxmultipler 1.01");
                 s.Run("type textboxpoints 5");
                 s.Run("call BetButton_Click");
-                Assert.Equal("You must set more than 10 points!", Inform(s, crash.InformText, crash.InformPanel));
+                Assert.Equal("You must set more than 10 points!", s.Inform(crash.InformText, crash.InformPanel));
                 s.Run("type textboxpoints 20000");
                 s.Run("call BetButton_Click");
-                Assert.Equal("You don't have enough points!", Inform(s, crash.InformText, crash.InformPanel));
+                Assert.Equal("You don't have enough points!", s.Inform(crash.InformText, crash.InformPanel));
 
                 s.Run("type textboxpoints 100");
                 s.Run("call BetButton_Click");
@@ -63,22 +42,24 @@ namespace Tests
                 Assert.Equal("1.01x", crash.TextYourMultipler.text);
                 Assert.Equal("101", crash.TextToWin.text);
 
-                s.Until(() => crash.CrashPanel.activeSelf, 25);
+                s.Until(() => !string.IsNullOrEmpty(crash.HashText.text), 12);
+                s.Game.Wait(0.05);
                 Assert.Equal("Wait for next round", crash.TextInfoTimer.text);
+                s.Until(() => crash.CrashPanel.activeSelf, 25);
                 var at = double.Parse(crash.CrashText.text.Split('@')[1].TrimEnd('x'), CultureInfo.CurrentCulture);
                 Assert.Equal(at < 2 ? Color.red : Color.green, crash.CrashText.color);
                 Assert.Contains(crash.graphGO.GetComponentsInChildren<Text>(false), t => t.text == ((float)at).ToString("0.##x"));
                 Assert.Equal(64, crash.HashText.text.Length);
                 int expected = at >= 1.01 ? 10001 : 9900;
                 Assert.Equal(expected.ToString(), crash.points.text);
-                Assert.Equal(expected, ServerPoints(s));
+                Assert.Equal(expected, s.ServerPoints);
             }
         }
 
         [Fact]
         public void RouletteSetsStakesTakesBetsAndPaysTheDrawnColour()
         {
-            using (var s = Game("Roulette"))
+            using (var s = Playing("Roulette"))
             {
                 var wheel = Script<RouletteScript>();
                 UntilBettingOpens(s, "Roulette");
@@ -89,10 +70,10 @@ namespace Tests
                     Assert.Equal(step.Split(':')[1], field.text);
                 }
                 s.Run("call ButtonClick redbet");
-                Assert.Equal("You don't have enough points!", Inform(s, wheel.InformText, wheel.InformPanel));
+                Assert.Equal("You don't have enough points!", s.Inform(wheel.InformText, wheel.InformPanel));
                 s.Run("type textboxpoints 200000");
                 s.Run("call ButtonClick blackbet");
-                Assert.Equal("Max bet is 100k", Inform(s, wheel.InformText, wheel.InformPanel));
+                Assert.Equal("Max bet is 100k", s.Inform(wheel.InformText, wheel.InformPanel));
 
                 float bar = wheel.LoadingBar.GetComponent<Image>().fillAmount;
                 s.Run("type textboxpoints 100");
@@ -107,7 +88,7 @@ namespace Tests
                 Assert.InRange(wheel.roulette_numbers_panel.transform.localPosition.x, 140 - 60 * System.Array.IndexOf(new[] { 1, 14, 2, 13, 3, 12, 4, 0, 11, 5, 10, 6, 9, 7, 8 }, number), 200 - 60 * System.Array.IndexOf(new[] { 1, 14, 2, 13, 3, 12, 4, 0, 11, 5, 10, 6, 9, 7, 8 }, number));
                 int expected = number == 0 ? 9800 : 10000;
                 s.Until(() => wheel.points.text == expected.ToString());
-                Assert.Equal(expected, ServerPoints(s));
+                Assert.Equal(expected, s.ServerPoints);
                 Assert.Equal("0", wheel.YourBetRed.text);
             }
         }
@@ -115,13 +96,13 @@ namespace Tests
         [Fact]
         public void JackpotPotGoesToTheDrawnWinner()
         {
-            using (var s = Game("Jackpot"))
+            using (var s = Playing("Jackpot"))
             {
                 var pot = Script<JackpotScript>();
                 UntilBettingOpens(s, "Jackpot");
                 s.Run("type textboxpoints 20000");
                 s.Run("call Button_click");
-                Assert.Equal("You don't have enough points!", Inform(s, pot.InformText, pot.InformPanel));
+                Assert.Equal("You don't have enough points!", s.Inform(pot.InformText, pot.InformPanel));
 
                 float bar = pot.LoadingBar.GetComponent<Image>().fillAmount;
                 s.Run("type textboxpoints 700");
@@ -138,7 +119,7 @@ namespace Tests
                 Assert.Matches(@"^Ticket: [0-9.,]+\([0-9.,]+%\)$", pot.inputticket.text);
                 Assert.Equal(60, pot.panelavatars.transform.childCount);
                 Assert.Equal("10000", pot.points.text);
-                Assert.Equal(10000, ServerPoints(s));
+                Assert.Equal(10000, s.ServerPoints);
             }
         }
     }

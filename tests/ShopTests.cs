@@ -9,31 +9,11 @@ namespace Tests
 {
     public class ShopTests
     {
-        static void Open(Session s, string scene)
-        {
-            s.Run("call ButtonClick " + scene);
-            s.Until(() => EngineLoop.ActiveScene == scene);
-        }
-
-        static void Back(Session s)
-        {
-            s.Run("escape");
-            s.Until(() => EngineLoop.ActiveScene == "MenuScene");
-        }
-
         /// <summary>Play-points come from stakes; the test gives them to the account on both sides.</summary>
         static void GivePlayPoints(Session s, int points)
         {
             lock (Server.Sync) Server.Find(s.Id).play_points = points;
             User.play_points = points;
-        }
-
-        static string Inform(Text text, GameObject panel, Session s)
-        {
-            s.Until(() => panel.activeSelf);
-            var said = text.text;
-            s.Run("call InformButton");
-            return said;
         }
 
         [Fact]
@@ -44,7 +24,7 @@ namespace Tests
                 Server.ShopStatus = "closed";
                 try
                 {
-                    Open(s, "ShopScene");
+                    s.Open("ShopScene");
                     var shop = Script<ShopScript>();
                     s.Until(() => shop.ShopBtn.transform.parent.childCount > 1);
                     s.Game.Wait(0.1);
@@ -54,12 +34,12 @@ namespace Tests
                     Assert.True(shop.SkinPanel.activeSelf);
                     Assert.Equal("3000", shop.PointsTextBox.text);
                     s.Run("call GetButton");
-                    Assert.StartsWith("Shop is currently closed.", Inform(shop.InformText, shop.InformPanel, s));
-                    Back(s);
+                    Assert.StartsWith("Shop is currently closed.", s.Inform(shop.InformText, shop.InformPanel));
+                    s.Back();
                 }
                 finally { Server.ShopStatus = "open"; }
 
-                Open(s, "ShopScene");
+                s.Open("ShopScene");
                 var open = Script<ShopScript>();
                 s.Until(() => open.ShopBtn.transform.parent.childCount > 1);
                 var listed = open.ShopBtn.transform.parent.gameObject.GetComponentsInChildren<ShopButton>(false).Select(b => b.DownButtonText.text).ToArray();
@@ -69,10 +49,10 @@ namespace Tests
 
                 s.Run("click Glock-18 | Water Elemental");
                 s.Run("call GetButton");
-                Assert.Equal("Your play-points must be higher than skin value(0/3000)", Inform(open.InformText, open.InformPanel, s));
+                Assert.Equal("Your play-points must be higher than skin value(0/3000)", s.Inform(open.InformText, open.InformPanel));
                 GivePlayPoints(s, 3000);
                 s.Run("call GetButton");
-                Assert.StartsWith("Successfully purchased item", Inform(open.InformText, open.InformPanel, s));
+                Assert.StartsWith("Successfully purchased item", s.Inform(open.InformText, open.InformPanel));
                 Assert.Equal(Color.green, open.InformText.color);
                 s.Until(() => open.points.text == "7000");
 
@@ -81,15 +61,15 @@ namespace Tests
                 s.Run("click M4A4 | Howl");
                 s.Game.Wait(1.1);
                 s.Run("call GetButton");
-                Assert.Equal("You have to wait 24 hours to buy next item", Inform(open.InformText, open.InformPanel, s));
+                Assert.Equal("You have to wait 24 hours to buy next item", s.Inform(open.InformText, open.InformPanel));
                 User.last_buy = 0;
                 s.Game.Wait(0.1);
                 s.Run("call GetButton");
-                Assert.Equal("You don't have enough points", Inform(open.InformText, open.InformPanel, s));
+                Assert.Equal("You don't have enough points", s.Inform(open.InformText, open.InformPanel));
                 s.Run("click Glock-18 | Water Elemental");
                 s.Run("call GetButton");
-                Assert.Equal("This item is sold.", Inform(open.InformText, open.InformPanel, s));
-                Back(s);
+                Assert.Equal("This item is sold.", s.Inform(open.InformText, open.InformPanel));
+                s.Back();
             }
         }
 
@@ -98,30 +78,30 @@ namespace Tests
         {
             using (var s = new Session().LoggedIn())
             {
-                Open(s, "InventoryScene");
+                s.Open("InventoryScene");
                 var empty = Script<InventoryScript>();
-                Assert.Equal("No items in inventory, you need to buy something!", Inform(empty.InformText, empty.InformPanel, s));
-                Back(s);
+                Assert.Equal("No items in inventory, you need to buy something!", s.Inform(empty.InformText, empty.InformPanel));
+                s.Back();
 
                 lock (Server.Sync) Server.State(Server.Find(s.Id)).Inventory.Add(new InventoryItem { skin = "Test Knife", classid = "1", assetid = 9, hashcode = "c0de42" });
-                Open(s, "InventoryScene");
+                s.Open("InventoryScene");
                 var inv = Script<InventoryScript>();
                 s.Until(() => inv.ShopBtn.transform.parent.childCount > 1);
                 s.Run("call InformButton");
                 s.Run("call SendClick");
-                Assert.Equal("You need to fill tradelink and skincode", Inform(inv.InformText, inv.InformPanel, s));
+                Assert.Equal("You need to fill tradelink and skincode", s.Inform(inv.InformText, inv.InformPanel));
                 s.Run("click Test Knife");
-                Assert.Equal("c0de42\nThe code has been copied into the textbox", Inform(inv.InformText, inv.InformPanel, s));
+                Assert.Equal("c0de42\nThe code has been copied into the textbox", s.Inform(inv.InformText, inv.InformPanel));
                 Assert.Equal("c0de42", inv.skincode.GetComponent<InputField>().text);
                 s.Run("type tradelink https://trade.example/new");
                 s.Run("call SendClick");
-                Assert.Equal("Tradelink must contain partner&token", Inform(inv.InformText, inv.InformPanel, s));
+                Assert.Equal("Tradelink must contain partner&token", s.Inform(inv.InformText, inv.InformPanel));
                 s.Run("type tradelink https://trade.example/new?partner=1&token=x");
                 s.Run("call SendClick");
-                Assert.Equal("Trade offer sent to your trade link.", Inform(inv.InformText, inv.InformPanel, s));
+                Assert.Equal("Trade offer sent to your trade link.", s.Inform(inv.InformText, inv.InformPanel));
                 Assert.True(File.Exists(Path.Combine(s.Data, "tradelink.blt")));
-                Back(s);
-                Open(s, "InventoryScene");
+                s.Back();
+                s.Open("InventoryScene");
                 Assert.Equal("https://trade.example/new?partner=1&token=x", Script<InventoryScript>().tradelink.GetComponent<InputField>().text);
             }
         }
@@ -131,7 +111,7 @@ namespace Tests
         {
             using (var s = new Session().LoggedIn())
             {
-                Open(s, "CodesScene");
+                s.Open("CodesScene");
                 var codes = Script<CodesScript>();
                 s.Game.Wait(0.5);
                 s.Run("call CodeButton_Click");
@@ -141,10 +121,10 @@ namespace Tests
                 s.Run("call CodeButton_Click");
                 s.Until(() => codes.points.text == "11000");
                 s.Run("call CodeButton_Click");
-                Assert.Equal("You have already used this code.", Inform(codes.InformText, codes.InformPanel, s));
+                Assert.Equal("You have already used this code.", s.Inform(codes.InformText, codes.InformPanel));
                 s.Run("type textboxpoints NOPE");
                 s.Run("call CodeButton_Click");
-                Assert.Equal("This code doesn't exist.", Inform(codes.InformText, codes.InformPanel, s));
+                Assert.Equal("This code doesn't exist.", s.Inform(codes.InformText, codes.InformPanel));
             }
         }
 
@@ -156,15 +136,15 @@ namespace Tests
                 var other = "o" + s.Id.Substring(2, 5).Replace("0", "x").Replace("1", "y");
                 other = new string(other.Where(char.IsLetter).ToArray()).PadRight(4, 'q');
                 lock (Server.Sync) Server.RefCodes[other.ToLowerInvariant()] = new Reflink { refcode = other, google_id = "someone-else" };
-                Open(s, "ReflinksScene");
+                s.Open("ReflinksScene");
                 var refs = Script<ReflinksScript>();
                 s.Game.Wait(1.5);
                 s.Run("type textboxcreate abc");
                 s.Run("call CreateButton_Click");
-                Assert.Equal("Your code needs to be a length of 4-8", Inform(refs.InformText, refs.InformPanel, s));
+                Assert.Equal("Your code needs to be a length of 4-8", s.Inform(refs.InformText, refs.InformPanel));
                 s.Run("type textboxcreate " + other);
                 s.Run("call CreateButton_Click");
-                Assert.Equal("This code is taken, choose another one.", Inform(refs.InformText, refs.InformPanel, s));
+                Assert.Equal("This code is taken, choose another one.", s.Inform(refs.InformText, refs.InformPanel));
                 var mine = other.Substring(0, 4) + "mine";
                 s.Run("type textboxcreate " + mine);
                 s.Run("call CreateButton_Click");
@@ -173,7 +153,7 @@ namespace Tests
 
                 s.Run("type textboxuse " + mine);
                 s.Run("call UseButton_Click");
-                Assert.Equal("You can't use your code", Inform(refs.InformText, refs.InformPanel, s));
+                Assert.Equal("You can't use your code", s.Inform(refs.InformText, refs.InformPanel));
                 s.Run("type textboxuse " + other);
                 s.Run("call UseButton_Click");
                 s.Until(() => refs.points.text == "10500");
@@ -181,10 +161,10 @@ namespace Tests
                 Assert.Equal(other, refs.usedrefcodetext.text);
 
                 s.Run("call CollectButton_Click");
-                Assert.Equal("No points", Inform(refs.InformText, refs.InformPanel, s));
+                Assert.Equal("No points", s.Inform(refs.InformText, refs.InformPanel));
                 lock (Server.Sync) Server.RefCodes[mine.ToLowerInvariant()].points = 300;
-                Back(s);
-                Open(s, "ReflinksScene");
+                s.Back();
+                s.Open("ReflinksScene");
                 var again = Script<ReflinksScript>();
                 s.Until(() => again.refpointstext.text == "300");
                 Assert.Equal(other, again.usedrefcodetext.text);

@@ -10,32 +10,10 @@ namespace Tests
 {
     public class TurnGameTests
     {
-        static Session Game(string name)
-        {
-            var s = new Session().LoggedIn();
-            s.Run("call ButtonClick GamesMenuScene");
-            s.Until(() => EngineLoop.ActiveScene == "GamesMenuScene");
-            s.Run("click " + name);
-            s.Until(() => EngineLoop.ActiveScene.StartsWith(name));
-            s.Game.Wait(0.5);
-            return s;
-        }
-
-        static string Inform(Session s, Text text, GameObject panel)
-        {
-            s.Until(() => panel.activeSelf);
-            var said = text.text;
-            s.Run("call InformButton");
-            s.Game.Wait(0.05);
-            return said;
-        }
-
-        static int ServerPoints(Session s) { lock (Server.Sync) return Server.Find(s.Id).points; }
-
         [Fact]
         public void CoinflipSpinsToTheDrawnSideAndSettles()
         {
-            using (var s = Game("Coinflip"))
+            using (var s = Playing("Coinflip"))
             {
                 var flip = Script<CoinflipScript>();
                 s.Run("call TT_Button_Click");
@@ -43,12 +21,12 @@ namespace Tests
                 Assert.Equal(Color.white, flip.CT_Button.GetComponent<Button>().image.color);
                 s.Run("type textboxpoints 20000");
                 s.Run("call PlayButton_Click");
-                Assert.Equal("Max bet is 10000", Inform(s, flip.InformText, flip.InformPanel));
+                Assert.Equal("Max bet is 10000", s.Inform(flip.InformText, flip.InformPanel));
                 s.Game.Wait(3.1);
                 s.Run("type textboxpoints 0");
                 s.Run("call PlayButton_Click");
                 s.Game.Wait(3.1);
-                Assert.Equal(10000, ServerPoints(s));
+                Assert.Equal(10000, s.ServerPoints);
 
                 var started = System.DateTime.UtcNow;
                 s.Run("type textboxpoints 1000");
@@ -61,19 +39,19 @@ namespace Tests
                 Assert.Equal(!won, flip.CT_image.enabled);
                 Assert.Equal(64, flip.HashText.text.Length);
                 Assert.Equal((won ? 11000 : 9000).ToString(), flip.points.text);
-                Assert.Equal(won ? 11000 : 9000, ServerPoints(s));
+                Assert.Equal(won ? 11000 : 9000, s.ServerPoints);
 
                 User.points = 500;
                 s.Game.Wait(3.1);
                 s.Run("call PlayButton_Click");
-                Assert.Equal("You don't have enough points!", Inform(s, flip.InformText, flip.InformPanel));
+                Assert.Equal("You don't have enough points!", s.Inform(flip.InformText, flip.InformPanel));
             }
         }
 
         [Fact]
         public void DiceSetsTheBetRollsTheWheelsAndSettles()
         {
-            using (var s = Game("Dice"))
+            using (var s = Playing("Dice"))
             {
                 var dice = Script<DiceScript>();
                 var field = dice.textboxpoints;
@@ -99,11 +77,11 @@ namespace Tests
 
                 s.Run("type textboxpoints 50");
                 s.Run("call ButtonClick bet");
-                Assert.Equal("Min bet is 100", Inform(s, dice.InformText, dice.InformPanel));
+                Assert.Equal("Min bet is 100", s.Inform(dice.InformText, dice.InformPanel));
                 s.Game.Wait(3.1);
                 s.Run("type textboxpoints 20000");
                 s.Run("call ButtonClick bet");
-                Assert.Equal("Max bet is 10000", Inform(s, dice.InformText, dice.InformPanel));
+                Assert.Equal("Max bet is 10000", s.Inform(dice.InformText, dice.InformPanel));
                 s.Game.Wait(3.1);
 
                 s.Run("type textboxpoints 1000");
@@ -112,7 +90,7 @@ namespace Tests
                 var roll = double.Parse(dice.Roll.text.Substring("You've rolled ".Length), CultureInfo.CurrentCulture);
                 bool won = roll < 50;
                 Assert.Equal(won ? Color.green : Color.red, dice.Roll.color);
-                Assert.Equal(won ? 11000 : 9000, ServerPoints(s));
+                Assert.Equal(won ? 11000 : 9000, s.ServerPoints);
                 Assert.Equal((won ? 11000 : 9000).ToString(), dice.points.text);
                 var digits = roll.ToString("00.00", CultureInfo.InvariantCulture).Replace(".", "").Select(c => c - '0').ToArray();
                 var wheels = new[] { dice.dice_first_numbers_panel, dice.dice_second_numbers_panel, dice.dice_third_numbers_panel, dice.dice_fourth_numbers_panel };
@@ -121,7 +99,7 @@ namespace Tests
                 User.points = 150;
                 s.Game.Wait(3.1);
                 s.Run("call ButtonClick bet");
-                Assert.Equal("You don't have enough points!", Inform(s, dice.InformText, dice.InformPanel));
+                Assert.Equal("You don't have enough points!", s.Inform(dice.InformText, dice.InformPanel));
                 s.Run("call TestClick");
                 var test = new[] { 5, 9, 3, 2 }.Select(d => 55f - 30 * d).ToArray();
                 s.Until(() => wheels.Select(w => w.transform.localPosition.y).SequenceEqual(test), 12);
@@ -131,16 +109,16 @@ namespace Tests
         [Fact]
         public void MinesOpensSafeTilesCashesOutAndLosesOnABomb()
         {
-            using (var s = Game("Mines"))
+            using (var s = Playing("Mines"))
             {
                 var mines = Script<MineScript>();
                 var state = Server.State(Server.Find(s.Id));
                 s.Run("type textboxpoints 99");
                 s.Run("call PlayButtonClick");
-                Assert.Equal("You must min. 100 points", Inform(s, mines.InformText, mines.InformPanel));
+                Assert.Equal("You must min. 100 points", s.Inform(mines.InformText, mines.InformPanel));
                 s.Run("type textboxpoints 20000");
                 s.Run("call PlayButtonClick");
-                Assert.Equal("You don't have enough points!", Inform(s, mines.InformText, mines.InformPanel));
+                Assert.Equal("You don't have enough points!", s.Inform(mines.InformText, mines.InformPanel));
 
                 s.Run("call Button3xClick");
                 Assert.Equal(Color.green, mines.Button3x.GetComponent<Button>().image.color);
@@ -171,25 +149,25 @@ namespace Tests
                 var fields = Enumerable.Range(0, 25).Select(i => ((GameObject)typeof(MineScript).GetField("Button" + i).GetValue(mines)).GetComponent<Button>());
                 Assert.Equal(bombs.Select(b => !b), fields.Select(b => b.interactable));
                 s.Run("call MineButtonClick " + (bomb == 0 ? 1 : 0));
-                Assert.Equal("You lost, create new game!", Inform(s, mines.InformText, mines.InformPanel));
+                Assert.Equal("You lost, create new game!", s.Inform(mines.InformText, mines.InformPanel));
                 s.Run("call CashoutButtonClick");
-                Assert.Equal("You lost this round.", Inform(s, mines.InformText, mines.InformPanel));
-                Assert.Equal(8000 + payout, ServerPoints(s));
+                Assert.Equal("You lost this round.", s.Inform(mines.InformText, mines.InformPanel));
+                Assert.Equal(8000 + payout, s.ServerPoints);
             }
         }
 
         [Fact]
         public void ScratchTicketEndsAfterThreeCellsWithTheWholeTicketShown()
         {
-            using (var s = Game("Scratch"))
+            using (var s = Playing("Scratch"))
             {
                 var scratch = Script<ScratchScript>();
                 var state = Server.State(Server.Find(s.Id));
                 s.Run("call ButtonClick 3");
-                Assert.Equal("You must buy ticket!", Inform(s, scratch.InformText, scratch.InformPanel));
+                Assert.Equal("You must buy ticket!", s.Inform(scratch.InformText, scratch.InformPanel));
                 User.points = 400;
                 s.Run("call PlayButtonClick");
-                Assert.Equal("You don't have enough points!", Inform(s, scratch.InformText, scratch.InformPanel));
+                Assert.Equal("You don't have enough points!", s.Inform(scratch.InformText, scratch.InformPanel));
                 User.points = 10000;
 
                 s.Run("call PlayButtonClick");
@@ -207,7 +185,7 @@ namespace Tests
                 Assert.Equal(ticket.Select(n => n.ToString()), scratch.texts.Select(t => t.text));
                 Assert.All(scratch.buttons, b => Assert.Equal(0f, b.image.color.a));
                 int expected = 9500 + (won ? ticket[0] * Scratch.Times : 0);
-                Assert.Equal(expected, ServerPoints(s));
+                Assert.Equal(expected, s.ServerPoints);
                 s.Until(() => scratch.points.text == expected.ToString());
             }
         }

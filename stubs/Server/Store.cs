@@ -112,7 +112,8 @@ namespace GameServerStandIn
         }
     }
 
-    /// <summary>The shop: items of stock.json, bought with points and play-points once a day.</summary>
+    /// <summary>The shop: items of stock.json, bought with points and play-points once a day. It opens at
+    /// 19:00 UTC (8pm GMT+1); time_to_open counts the hours to then.</summary>
     class Shop : Service
     {
         public Shop(GameServer s) : base(s) { }
@@ -120,7 +121,7 @@ namespace GameServerStandIn
         protected override void OnOpen()
         {
             lock (server.Sync)
-                Send(GameServer.Json(new Items { prefix = "update_items", items = server.Stock(), status = server.ShopStatus, time_to_open = 0 }));
+                Send(GameServer.Json(new Items { prefix = "update_items", items = server.Stock(), status = server.ShopStatus, time_to_open = (43 - DateTime.UtcNow.Hour) % 24 }));
         }
 
         protected override void Handle(UserData msg, UserData account)
