@@ -76,6 +76,7 @@ namespace Tests
                 Assert.Equal("Max bet is 100k", s.Inform(wheel.InformText, wheel.InformPanel));
 
                 float bar = wheel.LoadingBar.GetComponent<Image>().fillAmount;
+                int earlier = wheel.history_panel.transform.childCount;
                 s.Run("type textboxpoints 100");
                 s.Run("call ButtonClick redbet");
                 s.Run("call ButtonClick blackbet");
@@ -83,8 +84,8 @@ namespace Tests
                 Assert.Equal("Total bet: 100", wheel.TotalBetRed.text);
                 Assert.True(wheel.LoadingBar.GetComponent<Image>().fillAmount < bar);
 
-                s.Until(() => wheel.history_panel.transform.childCount == 1, 25);
-                int number = int.Parse(wheel.history_panel.transform.GetChild(0).GetChild(0).GetComponent<Text>().text);
+                s.Until(() => wheel.history_panel.transform.childCount == earlier + 1, 25);
+                int number = int.Parse(wheel.history_panel.transform.GetChild(earlier).GetChild(0).GetComponent<Text>().text);
                 Assert.InRange(wheel.roulette_numbers_panel.transform.localPosition.x, 140 - 60 * System.Array.IndexOf(new[] { 1, 14, 2, 13, 3, 12, 4, 0, 11, 5, 10, 6, 9, 7, 8 }, number), 200 - 60 * System.Array.IndexOf(new[] { 1, 14, 2, 13, 3, 12, 4, 0, 11, 5, 10, 6, 9, 7, 8 }, number));
                 int expected = number == 0 ? 9800 : 10000;
                 s.Until(() => wheel.points.text == expected.ToString());
