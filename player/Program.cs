@@ -3,6 +3,7 @@
 // would show. Usage: Player.exe [--server ADDRESS] [--data FOLDER] [--version VERSION]
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -34,11 +35,13 @@ namespace Player
 
         static bool IsScript(MonoBehaviour mb) { return mb.GetType().Assembly == typeof(LoginScript).Assembly; }
 
-        static MonoBehaviour[] Scripts()
+        /// <summary>The components of the active objects of the scene.</summary>
+        static IEnumerable<T> Active<T>()
         {
-            return EngineLoop.Roots().SelectMany(r => r.GetComponentsInChildren<Component>(true)).OfType<MonoBehaviour>()
-                .Where(mb => mb.gameObject.activeInHierarchy && IsScript(mb)).ToArray();
+            return EngineLoop.Roots().SelectMany(r => r.GetComponentsInChildren<T>(false));
         }
+
+        static MonoBehaviour[] Scripts() { return Active<MonoBehaviour>().Where(IsScript).ToArray(); }
 
         /// <summary>Runs one command line; false when it ends the player.</summary>
         public bool Execute(string line)
@@ -78,8 +81,8 @@ namespace Player
 
         void Click(string label)
         {
-            var button = EngineLoop.Roots().SelectMany(r => r.GetComponentsInChildren<Component>(true)).OfType<Button>()
-                .FirstOrDefault(b => b.gameObject.activeInHierarchy && b.interactable
+            var button = Active<Button>()
+                .FirstOrDefault(b => b.interactable
                     && b.gameObject.GetComponentsInChildren<Component>(true).OfType<Text>().Any(t => t.text == label));
             if (button == null) EngineLoop.Log("no button reads " + label);
             else button.onClick.Invoke();

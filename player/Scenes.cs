@@ -133,7 +133,8 @@ namespace Player
 
         static object Make(Type type, string name, GameObject host, Dictionary<string, GameObject> made)
         {
-            if (name.ToLowerInvariant().Contains("prefab"))
+            var lower = name.ToLowerInvariant();
+            if (lower.Contains("prefab"))
             {
                 if (prefabs == null || !prefabs) { prefabs = new GameObject("Prefabs"); prefabs.SetActive(false); }
                 var prefab = Child(prefabs, name);
@@ -141,7 +142,6 @@ namespace Player
                 WithText(Child(prefab, "Label").AddComponent<Text>().gameObject);
                 return prefab;
             }
-            var lower = name.ToLowerInvariant();
             GameObject go;
             if (type == typeof(Button) || (type == typeof(GameObject) && (lower.Contains("button") || lower.Contains("btn") || lower == "avatar")))
             {

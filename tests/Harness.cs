@@ -97,6 +97,7 @@ namespace Tests
         }
 
         public int ServerPoints { get { lock (Server.Sync) return Server.Find(Id).points; } }
+        public GameServer.AccountState State { get { lock (Server.Sync) return Server.State(Server.Find(Id)); } }
 
         /// <summary>Runs frames until the condition holds; fails after the timeout.</summary>
         public void Until(Func<bool> condition, double seconds = 8)

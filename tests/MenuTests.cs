@@ -52,8 +52,8 @@ namespace Tests
             using (var s = new Session().LoggedIn())
             {
                 s.Open("GamesMenuScene");
-                var labels = UnityEngine.Object.FindObjectOfType<GamesMenuScript>().GameBtn.transform.parent.GetComponentInChildren<Transform>()
-                    .gameObject.GetComponentsInChildren<GameButton>(false).Select(b => b.ButtonText.text).ToArray();
+                var labels = UnityEngine.Object.FindObjectOfType<GamesMenuScript>().GameBtn.transform.parent.gameObject
+                    .GetComponentsInChildren<GameButton>(false).Select(b => b.ButtonText.text).ToArray();
                 Assert.Equal(new[] { "Coinflip", "Crash", "Dice", "Jackpot", "Mines", "Roulette", "Scratch" }, labels);
                 s.Run("click Dice");
                 s.Until(() => EngineLoop.ActiveScene == "DiceScene");

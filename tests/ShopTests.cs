@@ -83,7 +83,7 @@ namespace Tests
                 Assert.Equal("No items in inventory, you need to buy something!", s.Inform(empty.InformText, empty.InformPanel));
                 s.Back();
 
-                lock (Server.Sync) Server.State(Server.Find(s.Id)).Inventory.Add(new InventoryItem { skin = "Test Knife", classid = "1", assetid = 9, hashcode = "c0de42" });
+                lock (Server.Sync) s.State.Inventory.Add(new InventoryItem { skin = "Test Knife", classid = "1", assetid = 9, hashcode = "c0de42" });
                 s.Open("InventoryScene");
                 var inv = Script<InventoryScript>();
                 s.Until(() => inv.ShopBtn.transform.parent.childCount > 1);

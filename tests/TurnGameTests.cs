@@ -112,7 +112,7 @@ namespace Tests
             using (var s = Playing("Mines"))
             {
                 var mines = Script<MineScript>();
-                var state = Server.State(Server.Find(s.Id));
+                var state = s.State;
                 s.Run("type textboxpoints 99");
                 s.Run("call PlayButtonClick");
                 Assert.Equal("You must min. 100 points", s.Inform(mines.InformText, mines.InformPanel));
@@ -162,7 +162,7 @@ namespace Tests
             using (var s = Playing("Scratch"))
             {
                 var scratch = Script<ScratchScript>();
-                var state = Server.State(Server.Find(s.Id));
+                var state = s.State;
                 s.Run("call ButtonClick 3");
                 Assert.Equal("You must buy ticket!", s.Inform(scratch.InformText, scratch.InformPanel));
                 User.points = 400;

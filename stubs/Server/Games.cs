@@ -99,7 +99,8 @@ namespace GameServerStandIn
             var state = server.State(account);
             if (msg.prefix == "create")
             {
-                if (msg.points != Price || !TakeStake(account, Price)) { if (msg.points != Price) Send("failed"); return; }
+                if (msg.points != Price) { Send("failed"); return; }
+                if (!TakeStake(account, Price)) return;
                 state.Ticket = Enumerable.Range(0, 9).Select(i => numbers[GameServer.Draw(numbers.Length)]).ToArray();
                 state.Scratch = new ScratchRound { prefix = "update", show_map = new int[9], click_map = new int[9], hash = GameServer.Hash(string.Join(",", state.Ticket)) };
                 Send(GameServer.Json(state.Scratch));

@@ -57,9 +57,23 @@ namespace GameServerStandIn
         }
 
         /// <summary>The `start` message, for everyone at the opening and for a client that joins while betting is open.</summary>
-        public abstract Round StartRound();
-        /// <summary>Takes a bet while betting is open; false when it is refused.</summary>
-        public abstract bool Bet(Service service, UserData msg, UserData account);
+        public virtual Round StartRound() { return new Round { prefix = "start", seconds = SecondsLeft, max_seconds = server.BetSeconds }; }
+
+        /// <summary>Takes a bet while betting is open: the stake, then `confirm`; false when the table refuses it.</summary>
+        internal bool Bet(TableService service, UserData msg, UserData account)
+        {
+            if (!Accepts(msg, account)) return false;
+            if (!service.Stake(account, msg.points)) return true;
+            bets.Add(Tuple.Create(account, msg));
+            service.Reply(GameServer.Json(Confirm(msg)));
+            BetTaken();
+            return true;
+        }
+
+        protected virtual bool Accepts(UserData msg, UserData account) { return true; }
+        protected abstract Confirm Confirm(UserData msg);
+        /// <summary>What everyone is told after a bet.</summary>
+        protected virtual void BetTaken() { }
         protected abstract Round EndRound();
 
         public void Dispose() { stopped = true; }
@@ -89,17 +103,8 @@ namespace GameServerStandIn
     {
         public CrashTable(GameServer s) : base(s, "Crash") { }
 
-        public override Round StartRound() { return new Round { prefix = "start", seconds = SecondsLeft, max_seconds = server.BetSeconds }; }
-
-        public override bool Bet(Service service, UserData msg, UserData account)
-        {
-            var s = (TableService)service;
-            if (msg.multipler <= 1 || bets.Any(b => b.Item1 == account)) return false;
-            if (!s.Stake(account, msg.points)) return true;
-            bets.Add(Tuple.Create(account, msg));
-            s.Reply(GameServer.Json(new Confirm { prefix = "confirm", points = msg.points, multipler = msg.multipler }));
-            return true;
-        }
+        protected override bool Accepts(UserData msg, UserData account) { return msg.multipler > 1 && !bets.Any(b => b.Item1 == account); }
+        protected override Confirm Confirm(UserData msg) { return new Confirm { prefix = "confirm", points = msg.points, multipler = msg.multipler }; }
 
         protected override Round EndRound()
         {
@@ -115,20 +120,11 @@ namespace GameServerStandIn
     {
         public RouletteTable(GameServer s) : base(s, "Roulette") { }
 
-        public override Round StartRound() { return new Round { prefix = "start", seconds = SecondsLeft, max_seconds = server.BetSeconds }; }
-
         int Total(string color) { return bets.Where(b => b.Item2.color == color).Sum(b => b.Item2.points); }
 
-        public override bool Bet(Service service, UserData msg, UserData account)
-        {
-            var s = (TableService)service;
-            if (msg.color != "red" && msg.color != "green" && msg.color != "black") return false;
-            if (!s.Stake(account, msg.points)) return true;
-            bets.Add(Tuple.Create(account, msg));
-            s.Reply(GameServer.Json(new Confirm { prefix = "confirm", color = msg.color, points = msg.points }));
-            Broadcast(new Round { prefix = "update", points_red = Total("red"), points_green = Total("green"), points_black = Total("black") });
-            return true;
-        }
+        protected override bool Accepts(UserData msg, UserData account) { return msg.color == "red" || msg.color == "green" || msg.color == "black"; }
+        protected override Confirm Confirm(UserData msg) { return new Confirm { prefix = "confirm", color = msg.color, points = msg.points }; }
+        protected override void BetTaken() { Broadcast(new Round { prefix = "update", points_red = Total("red"), points_green = Total("green"), points_black = Total("black") }); }
 
         protected override Round EndRound()
         {
@@ -146,17 +142,16 @@ namespace GameServerStandIn
         int Pot { get { return bets.Sum(b => b.Item2.points); } }
         int Players { get { return bets.Select(b => b.Item1).Distinct().Count(); } }
 
-        public override Round StartRound() { return new Round { prefix = "start", seconds = SecondsLeft, max_seconds = server.BetSeconds, points = Pot, players = Players }; }
-
-        public override bool Bet(Service service, UserData msg, UserData account)
+        public override Round StartRound()
         {
-            var s = (TableService)service;
-            if (!s.Stake(account, msg.points)) return true;
-            bets.Add(Tuple.Create(account, msg));
-            s.Reply(GameServer.Json(new Confirm { prefix = "confirm", points = msg.points }));
-            Broadcast(new Round { prefix = "update", points = Pot, players = Players });
-            return true;
+            var round = base.StartRound();
+            round.points = Pot;
+            round.players = Players;
+            return round;
         }
+
+        protected override Confirm Confirm(UserData msg) { return new Confirm { prefix = "confirm", points = msg.points }; }
+        protected override void BetTaken() { Broadcast(new Round { prefix = "update", points = Pot, players = Players }); }
 
         /// <summary>The winner is drawn in proportion to stakes; a round with no bet has no end.</summary>
         protected override Round EndRound()

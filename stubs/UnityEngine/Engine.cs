@@ -56,9 +56,7 @@ namespace UnityEngine
             if (!builders.TryGetValue(name, out build)) { Log("[scene] no scene named " + name); return; }
             building = true;
             try { build(); } finally { building = false; }
-            foreach (var go in Roots().Where(g => !before.Contains(g)))
-                foreach (var o in go.SelfAndDescendants().ToList())
-                    if (o.activeInHierarchy) foreach (var c in o.components.ToList()) Activate(c);
+            foreach (var go in Roots().Where(g => !before.Contains(g))) HierarchyChanged(go, false);
         }
 
         static bool building;
