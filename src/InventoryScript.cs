@@ -57,6 +57,9 @@ public class InventoryScript : MonoBehaviour {
 			SceneManager.LoadScene("MenuScene");
 		}
 		if(update_inventory){
+			for(int i = 0; i < ShopBtn.transform.parent.childCount; i++){
+				if(ShopBtn.transform.parent.GetChild(i).gameObject != ShopBtn) Destroy(ShopBtn.transform.parent.GetChild(i).gameObject);
+			}
 			foreach(InventoryItem inv in inventory_items){
 				GameObject newContent = Instantiate(ShopBtn) as GameObject;
 				newContent.SetActive(true);
@@ -173,6 +176,7 @@ public class InventoryScript : MonoBehaviour {
     }
 
     public void ProfilClick(){
+		if(!reconnect) ws.CloseAsync();
 		SceneManager.LoadScene("ProfileScene");
 	}
 
@@ -211,7 +215,7 @@ public class InventoryScript : MonoBehaviour {
 			show_information = true;
 			return;
 		}
-        if(!reconnect){
+        if(!reconnect && ws.ReadyState == WebSocketState.Open){
             if(!tradelink.GetComponent<InputField>().text.IsNullOrEmpty() && !skincode.GetComponent<InputField>().text.IsNullOrEmpty()){
 				button.GetComponent<Button>().interactable = false;
 				UserData userdata = new UserData(GlobalControl.Instance.User);

@@ -88,8 +88,6 @@ public class ShopScript : MonoBehaviour {
                 counter.text = "OPEN";
                 counter.color = Color.green;
             }
-            counter.text = "OPEN";
-            counter.color = Color.green;
         } else {
             counter.text = status.ToUpper();
             counter.color = Color.yellow;
@@ -102,6 +100,11 @@ public class ShopScript : MonoBehaviour {
             SceneManager.LoadScene("MenuScene");
         }
         if (update_shop) {
+            for (int j = 0; j < ShopBtn.transform.parent.childCount; j++) {
+                if (ShopBtn.transform.parent.GetChild(j).gameObject != ShopBtn) {
+                    Destroy(ShopBtn.transform.parent.GetChild(j).gameObject);
+                }
+            }
             int i = 0;
             foreach (Item gun in shop_items) {
                 if (i > 100) {
@@ -148,13 +151,13 @@ public class ShopScript : MonoBehaviour {
 
         if (data.Contains("update_items")) {
             Items items = JsonUtility.FromJson<Items>(e.Data);
+            shop_items = items.items;
             if (items.items.Count > 0) {
-                shop_items = items.items;
                 shop_items.Sort(new ItemsComparer());
-                status = items.status;
-                time_to_open = items.time_to_open;
-                update_shop = true;
             }
+            status = items.status;
+            time_to_open = items.time_to_open;
+            update_shop = true;
         } else if (data.Contains("get")) {
             UserData userData =
                 JsonUtility.FromJson<UserData>(data);
@@ -261,12 +264,15 @@ public class ShopScript : MonoBehaviour {
         show_information = false;
         InformPanel.SetActive(false);
     }
-    void onAppliactionQuit() {
+    void OnApplicationQuit() {
         if (ws != null && ws.IsAlive && ws.ReadyState == WebSocketState.Open) {
             ws.CloseAsync();
         }
     }
     public void ProfilClick() {
+        if (!reconnect) {
+            ws.CloseAsync();
+        }
         SceneManager.LoadScene("ProfileScene");
     }
     public void TutorialClick() {

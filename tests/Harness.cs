@@ -112,6 +112,10 @@ namespace Tests
 
         public static T Script<T>() where T : MonoBehaviour { return UnityEngine.Object.FindObjectOfType<T>(); }
         public static UserData User { get { return GlobalControl.Instance.User; } }
+        public static WebSocketSharp.WebSocket Socket(MonoBehaviour script)
+        {
+            return (WebSocketSharp.WebSocket)script.GetType().GetField("ws", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(script);
+        }
 
         /// <summary>Closes the sockets that the scene's scripts left open, so that a later test gets none of their messages.</summary>
         public void Dispose()

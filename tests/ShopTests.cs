@@ -21,6 +21,19 @@ namespace Tests
         {
             using (var s = new Session().LoggedIn())
             {
+                System.Collections.Generic.List<Item> stock;
+                lock (Server.Sync) { stock = Server.Stock().ToList(); Server.Stock().Clear(); }
+                try
+                {
+                    s.Open("ShopScene");
+                    var none = Script<ShopScript>();
+                    Assert.StartsWith("No items available.", s.Inform(none.InformText, none.InformPanel));
+                    Assert.False(none.loadingpanel.activeSelf);
+                    Assert.Equal("OPEN", none.counter.text);
+                    s.Back();
+                }
+                finally { lock (Server.Sync) Server.Stock().AddRange(stock); }
+
                 Server.ShopStatus = "closed";
                 try
                 {
@@ -46,6 +59,10 @@ namespace Tests
                 Assert.Equal(new[] { "900000", "25000", "9000", "5000", "3000" }, listed);
                 s.Game.Wait(0.1);
                 Assert.Equal("OPEN", open.counter.text);
+                Socket(open).Close();
+                s.Until(() => Socket(open).ReadyState == WebSocketSharp.WebSocketState.Open);
+                s.Game.Wait(0.5);
+                Assert.Equal(5, open.ShopBtn.transform.parent.gameObject.GetComponentsInChildren<ShopButton>(false).Length);
 
                 s.Run("click Glock-18 | Water Elemental");
                 s.Run("call GetButton");
@@ -55,6 +72,7 @@ namespace Tests
                 Assert.StartsWith("Successfully purchased item", s.Inform(open.InformText, open.InformPanel));
                 Assert.Equal(Color.green, open.InformText.color);
                 s.Until(() => open.points.text == "7000");
+                Assert.Matches("^14[34][0-9]:[0-5][0-9]$", open.counter.text);
 
                 GivePlayPoints(s, 900000);
                 s.Run("call CloseRoom");
@@ -87,6 +105,10 @@ namespace Tests
                 s.Open("InventoryScene");
                 var inv = Script<InventoryScript>();
                 s.Until(() => inv.ShopBtn.transform.parent.childCount > 1);
+                Socket(inv).Close();
+                s.Until(() => Socket(inv).ReadyState == WebSocketSharp.WebSocketState.Open);
+                s.Game.Wait(1.5);
+                Assert.Single(inv.ShopBtn.transform.parent.gameObject.GetComponentsInChildren<InventoryButton>(false));
                 s.Run("call InformButton");
                 s.Run("call SendClick");
                 Assert.Equal("You need to fill tradelink and skincode", s.Inform(inv.InformText, inv.InformPanel));
@@ -97,6 +119,30 @@ namespace Tests
                 s.Run("call SendClick");
                 Assert.Equal("Tradelink must contain partner&token", s.Inform(inv.InformText, inv.InformPanel));
                 s.Run("type tradelink https://trade.example/new?partner=1&token=x");
+                var host = (WebSocketSharp.Server.WebSocketServer)typeof(GameServerStandIn.GameServer).GetField("ws", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Server);
+                host.RemoveWebSocketService("/Inventory");
+                try
+                {
+                    Socket(inv).Close();
+                    s.Game.Wait(0.5);
+                    s.Run("call SendClick");
+                    s.Game.Wait(0.05);
+                    Assert.Equal("No connection.", inv.InformText.text);
+                    Assert.True(inv.button.GetComponent<Button>().interactable);
+                    s.Run("call InformButton");
+                }
+                finally
+                {
+                    var create = typeof(GameServerStandIn.GameServer).Assembly.GetType("GameServerStandIn.Services").GetMethod("Create");
+                    host.AddWebSocketService("/Inventory", () => (GameServerStandIn.Service)create.Invoke(null, new object[] { "Inventory", Server }));
+                }
+                s.Back();
+                s.Open("InventoryScene");
+                inv = Script<InventoryScript>();
+                s.Until(() => inv.ShopBtn.transform.parent.childCount > 1);
+                s.Run("call InformButton");
+                s.Run("click Test Knife");
+                s.Run("call InformButton");
                 s.Run("call SendClick");
                 Assert.Equal("Trade offer sent to your trade link.", s.Inform(inv.InformText, inv.InformPanel));
                 Assert.True(File.Exists(Path.Combine(s.Data, "tradelink.blt")));
