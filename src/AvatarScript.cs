@@ -167,7 +167,7 @@ public class AvatarScript : MonoBehaviour
         InformPanel.SetActive(false);
     }
 
-    void onAppliactionQuit()
+    void OnApplicationQuit()
     {
         if (ws != null && ws.IsAlive && ws.ReadyState == WebSocketState.Open)
         {

@@ -182,7 +182,7 @@ public class CodesScript : MonoBehaviour
         InformPanel.SetActive(false);
     }
 
-    void onAppliactionQuit()
+    void OnApplicationQuit()
     {
         if (ws != null && ws.IsAlive && ws.ReadyState == WebSocketState.Open)
         {
@@ -192,6 +192,10 @@ public class CodesScript : MonoBehaviour
 
     public void ProfilClick()
     {
+        if (!reconnect)
+        {
+            ws.CloseAsync();
+        }
         SceneManager.LoadScene("ProfileScene");
     }
 }

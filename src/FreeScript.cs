@@ -177,5 +177,9 @@ public class FreeScript : MonoBehaviour
     public void ButtonClick()
     {
         change_scene = true;
+        if (!reconnect)
+        {
+            ws.CloseAsync();
+        }
     }
 }

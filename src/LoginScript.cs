@@ -28,6 +28,7 @@ public class LoginScript : MonoBehaviour
     private bool save_data;
     private int retry = 0;
     private string email;
+    private string information;
     private bool autologin = false;
     [SerializeField]
     private string server_ip = "203.0.113.10";
@@ -93,6 +94,11 @@ public class LoginScript : MonoBehaviour
         }
         if (show_information)
         {
+            if (information != null)
+            {
+                informtext.text = information;
+                information = null;
+            }
             informpanel.SetActive(true);
         }
         else
@@ -147,7 +153,8 @@ public class LoginScript : MonoBehaviour
         }
         else if (msg == "failed")
         {
-            informtext.text = "Something went wrong, try again.";
+            information = "Something went wrong, try again.";
+            loading = false;
             show_information = true;
         }
     }
@@ -308,10 +315,18 @@ public class LoginScript : MonoBehaviour
         if (File.Exists(Application.persistentDataPath + "/data.blt"))
         {
             BinaryFormatter bf = new BinaryFormatter();
-            FileStream file = File.Open(Application.persistentDataPath + "/data.blt", FileMode.Open);
-            UserData userdata = (UserData)bf.Deserialize(file);
-            file.Close();
-            return userdata;
+            using (FileStream file = File.Open(Application.persistentDataPath + "/data.blt", FileMode.Open))
+            {
+                try
+                {
+                    UserData userdata = (UserData)bf.Deserialize(file);
+                    return userdata;
+                }
+                catch (System.Runtime.Serialization.SerializationException)
+                {
+                    return null;
+                }
+            }
         }
         else
         {
@@ -319,7 +334,7 @@ public class LoginScript : MonoBehaviour
         }
     }
 
-    void onAppliactionQuit()
+    void OnApplicationQuit()
     {
         if (ws != null)
         {

@@ -155,10 +155,11 @@ public class ProfileScript : MonoBehaviour
         if (File.Exists(Application.persistentDataPath + "/steaminfo.blt"))
         {
             BinaryFormatter bf = new BinaryFormatter();
-            FileStream file = File.Open(Application.persistentDataPath + "/steaminfo.blt", FileMode.Open);
-            SteamInfo loadedsteaminfo = (SteamInfo)bf.Deserialize(file);
-            file.Close();
-            return loadedsteaminfo;
+            using (FileStream file = File.Open(Application.persistentDataPath + "/steaminfo.blt", FileMode.Open))
+            {
+                SteamInfo loadedsteaminfo = (SteamInfo)bf.Deserialize(file);
+                return loadedsteaminfo;
+            }
         }
 
         return null;
@@ -170,10 +171,11 @@ public class ProfileScript : MonoBehaviour
         if (File.Exists(Application.persistentDataPath + "/code.blt"))
         {
             BinaryFormatter bf = new BinaryFormatter();
-            FileStream file = File.Open(Application.persistentDataPath + "/code.blt", FileMode.Open);
-            Code lastscode = (Code)bf.Deserialize(file);
-            file.Close();
-            return lastscode;
+            using (FileStream file = File.Open(Application.persistentDataPath + "/code.blt", FileMode.Open))
+            {
+                Code lastscode = (Code)bf.Deserialize(file);
+                return lastscode;
+            }
         }
 
         return null;

@@ -185,14 +185,14 @@ public class ReflinksScript : MonoBehaviour
     {
         string msg = e.Data;
 
-        if(msg.Contains("get"))
+        if(msg.Contains("\"prefix\":\"get\""))
         {
             UserData userdata = JsonUtility.FromJson<UserData>(msg);
             SaveUser(userdata);
             update_user = true;
 
         }
-        else if(msg.Contains("inforef"))
+        else if(msg.Contains("\"prefix\":\"inforef\""))
         {
             reflink = JsonUtility.FromJson<Reflink>(msg);
             update_ref = true;
@@ -353,6 +353,10 @@ public class ReflinksScript : MonoBehaviour
 
     public void ProfilClick()
     {
+        if (!reconnect)
+        {
+            ws.CloseAsync();
+        }
         SceneManager.LoadScene("ProfileScene");
     }
 

@@ -56,6 +56,7 @@ public class UserData{
         bombs = other.bombs;
         click = other.click;
         play_points = other.play_points;
+        trade_url = other.trade_url;
     }
 }
 /// <summary>

@@ -217,6 +217,17 @@ namespace Tests
                 s.Run("call CollectButton_Click");
                 s.Until(() => again.refpointstext.text == "0");
                 Assert.Equal(10800, User.points);
+
+                var gets = other.Substring(0, 4) + "gets";
+                lock (Server.Sync) { Server.RefCodes[gets] = Server.RefCodes[mine.ToLowerInvariant()]; Server.RefCodes[gets].refcode = gets; }
+                s.Back();
+                s.Open("ReflinksScene");
+                var renamed = Script<ReflinksScript>();
+                s.Until(() => renamed.refcodetext.text == gets);
+                Assert.Equal(10800, User.points);
+                s.Run("call ProfilClick");
+                s.Game.Wait(1);
+                s.Until(() => Socket(renamed).ReadyState == WebSocketSharp.WebSocketState.Closed);
             }
         }
     }
