@@ -193,15 +193,13 @@ public class CoinflipScript : MonoBehaviour
     private void Ws_OnMessage(object sender, MessageEventArgs e)
     {
         string message = e.Data;
-        // "get" is tested first, so a message containing both "get" and "end" is read as user
-        // data.
-        if (message.Contains("get"))
+        if (message.Contains("\"prefix\":\"get\""))
         {
             UserData userdata = JsonUtility.FromJson<UserData>(message.ToString());
             SaveUser(userdata);
             update_user = true;
         }
-        else if (message.Contains("end"))
+        else if (message.Contains("\"prefix\":\"end\""))
         {
             disable_button = true;
             Round round = JsonUtility.FromJson<Round>(message.ToString());
@@ -279,7 +277,7 @@ public class CoinflipScript : MonoBehaviour
         int betpoints = 0;
         if (textboxpoints.GetComponent<InputField>().text.IsNullOrEmpty() != true)
         {
-            betpoints = int.Parse(textboxpoints.GetComponent<InputField>().text);
+            int.TryParse(textboxpoints.GetComponent<InputField>().text, out betpoints);
         }
         // Bets above 10000 are refused. Zero, negative or empty input is ignored without a
         // message, and no bet is sent while a spin is running.
@@ -360,7 +358,7 @@ public class CoinflipScript : MonoBehaviour
         InformPanel.SetActive(false);
     }
 
-    void onAppliactionQuit()
+    void OnApplicationQuit()
     {
         if (ws != null && ws.IsAlive && ws.ReadyState == WebSocketState.Open)
         {
@@ -370,6 +368,10 @@ public class CoinflipScript : MonoBehaviour
 
     public void ProfilClick()
     {
+        if (!reconnect)
+        {
+            ws.CloseAsync();
+        }
         SceneManager.LoadScene("ProfileScene");
     }
 

@@ -145,7 +145,7 @@ public class DiceScript : MonoBehaviour
         {
             betbtn.GetComponent<Button>().interactable = false;
         }
-        else
+        else if (!block)
         {
             betbtn.GetComponent<Button>().interactable = true;
         }
@@ -262,7 +262,7 @@ public class DiceScript : MonoBehaviour
 
         if (!textboxpoints.text.IsNullOrEmpty())
         {
-            bet = int.Parse(textboxpoints.GetComponent<InputField>().text);
+            int.TryParse(textboxpoints.GetComponent<InputField>().text, out bet);
         }
 
         part_profit = (bet * normalized_value);
@@ -283,7 +283,7 @@ public class DiceScript : MonoBehaviour
 
         if (!textboxpoints.text.IsNullOrEmpty())
         {
-            bet = int.Parse(textboxpoints.GetComponent<InputField>().text);
+            int.TryParse(textboxpoints.GetComponent<InputField>().text, out bet);
         }
 
         profit = bet * multipler;
@@ -309,7 +309,7 @@ public class DiceScript : MonoBehaviour
 
         if (!textboxpoints.text.IsNullOrEmpty())
         {
-            bet = int.Parse(textboxpoints.GetComponent<InputField>().text);
+            int.TryParse(textboxpoints.GetComponent<InputField>().text, out bet);
         }
 
         if (type == "1/2")
@@ -602,6 +602,10 @@ public class DiceScript : MonoBehaviour
     }
     public void ProfilClick()
     {
+        if (!reconnect)
+        {
+            ws.CloseAsync();
+        }
         SceneManager.LoadScene("ProfileScene");
     }
     private IEnumerator DelayButton()

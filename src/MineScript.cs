@@ -165,6 +165,7 @@ public class MineScript : MonoBehaviour
         if (reset_round)
         {
             ResetAllButtons();
+            round = null;
             CashoutButtonText.text = "CASHOUT";
             PlayButton.GetComponent<Button>().interactable = true;
             CashoutButton.GetComponent<Button>().interactable = false;
@@ -256,7 +257,7 @@ public class MineScript : MonoBehaviour
     {
 		int value = 0;
 		if (!textboxpoints.GetComponent <InputField> ().text.IsNullOrEmpty()) {
-			value = int.Parse (textboxpoints.GetComponent <InputField> ().text);
+			int.TryParse (textboxpoints.GetComponent <InputField> ().text, out value);
 		}
 			
 		
@@ -999,7 +1000,7 @@ public class MineScript : MonoBehaviour
         InformPanel.SetActive(false);
     }
 
-    void onAppliactionQuit()
+    void OnApplicationQuit()
     {
         if (ws != null)
         {
@@ -1012,6 +1013,10 @@ public class MineScript : MonoBehaviour
 
 	public void ProfilClick()
 	{
+        if (!reconnect)
+        {
+            ws.CloseAsync();
+        }
         SceneManager.LoadScene("ProfileScene");
 	}
 

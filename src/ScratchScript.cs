@@ -29,6 +29,7 @@ public class ScratchScript : MonoBehaviour
     int retry = 0;
     public Text HashText;
     ScratchRound round;
+    bool paid;
     int counter = 0;
     public Button[] buttons = new Button[9];
     public GameObject[] panels = new GameObject[9];
@@ -80,7 +81,7 @@ public class ScratchScript : MonoBehaviour
                     won_text.text = "You lost!";
                     won_text.color = Color.red;
                 }
-                if(round.won == true)
+                if(round.won == true && paid == false)
                 {
                     counter++;
                     if (counter == 5)
@@ -97,6 +98,7 @@ public class ScratchScript : MonoBehaviour
                     SaveUser(user);
                     update_user = true;
                 }
+                paid = round.won;
                 HashText.text = round.hash;
             }            
             update_round = false;
@@ -302,7 +304,7 @@ public class ScratchScript : MonoBehaviour
         InformPanel.SetActive(false);
     }
 
-    void onAppliactionQuit()
+    void OnApplicationQuit()
     {
         if ((ws != null) && (ws.IsAlive == true && ws.ReadyState == WebSocketState.Open))
         {
@@ -312,6 +314,10 @@ public class ScratchScript : MonoBehaviour
 
     public void ProfilClick()
     {
+        if (reconnect == false)
+        {
+            ws.CloseAsync();
+        }
         SceneManager.LoadScene("ProfileScene");
     }
 }

@@ -76,9 +76,11 @@ namespace Tests
         }
 
         /// <summary>Logs in and opens a game from the games list.</summary>
-        public static Session Playing(string game)
+        public static Session Playing(string game, string name = "Tester")
         {
-            var s = new Session().LoggedIn();
+            var s = new Session();
+            Environment.SetEnvironmentVariable("PLAY_GAMES_NAME", name + " " + s.Id);
+            s.LoggedIn();
             s.Open("GamesMenuScene");
             s.Run("click " + game);
             s.Until(() => EngineLoop.ActiveScene.StartsWith(game));

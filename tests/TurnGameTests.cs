@@ -13,7 +13,7 @@ namespace Tests
         [Fact]
         public void CoinflipSpinsToTheDrawnSideAndSettles()
         {
-            using (var s = Playing("Coinflip"))
+            using (var s = Playing("Coinflip", "Bridget"))
             {
                 var flip = Script<CoinflipScript>();
                 s.Run("call TT_Button_Click");
@@ -40,6 +40,14 @@ namespace Tests
                 Assert.Equal(64, flip.HashText.text.Length);
                 Assert.Equal((won ? 11000 : 9000).ToString(), flip.points.text);
                 Assert.Equal(won ? 11000 : 9000, s.ServerPoints);
+                for (int i = 0; i < 12 && flip.WinnerText.text != "You won!"; i++)
+                {
+                    s.Game.Wait(3.1);
+                    s.Run("call PlayButton_Click");
+                    s.Until(() => flip.WinnerText.text.Length > 0, 10);
+                }
+                Assert.Equal("You won!", flip.WinnerText.text);
+                Assert.Equal("Bridget " + s.Id, User.name);
 
                 User.points = 500;
                 s.Game.Wait(3.1);
@@ -139,6 +147,13 @@ namespace Tests
                 Assert.Equal((9000 + payout).ToString(), mines.points.text);
                 Assert.Equal(Color.white, tile.GetComponent<Button>().image.color);
                 Assert.False(tile.GetComponent<Button>().interactable);
+                s.Game.Wait(8.1);
+                s.Run("type textboxpoints 20000");
+                s.Run("call PlayButtonClick");
+                Assert.Equal("You don't have enough points!", s.Inform(mines.InformText, mines.InformPanel));
+                s.Game.Wait(10.1);
+                Assert.True(mines.PlayButton.GetComponent<Button>().interactable);
+                s.Run("type textboxpoints 1000");
 
                 s.Run("call PlayButtonClick");
                 s.Until(() => state.Mines != null && mines.CashoutButtonText.text == "CASHOUT(1000)");
