@@ -112,6 +112,7 @@ public class AvatarScript : MonoBehaviour
             if (retry < 5)
             {
                 ws.Connect();
+                reconnect = false;
                 retry++;
                 yield return new WaitForSeconds(5);
             }

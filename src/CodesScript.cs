@@ -105,6 +105,7 @@ public class CodesScript : MonoBehaviour
             if (retry < 5)
             {
                 ws.Connect();
+                reconnect = false;
                 retry++;
                 yield return new WaitForSeconds(5);
             }

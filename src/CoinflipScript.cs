@@ -177,6 +177,7 @@ public class CoinflipScript : MonoBehaviour
             if (retry < 5)
             {
                 ws.Connect();
+                reconnect = false;
                 retry++;
                 yield return new WaitForSeconds(5);
             }

@@ -261,6 +261,7 @@ public class CrashScript : MonoBehaviour {
         while(!ws.IsAlive){
             if(retry < 5){
                 ws.Connect();
+                reconnect = false;
                 retry++;
                 yield return new WaitForSeconds(5);
             }else{
@@ -446,18 +447,18 @@ public class CrashScript : MonoBehaviour {
     }
 
     /// <summary>
-    /// Locks the button for 3 seconds against double taps. Empty fields default to 0 points and 1x.
-    /// Non-numeric text makes Parse throw.
+    /// Locks the button for 3 seconds against double taps. Empty fields default to 0 points and 1x;
+    /// text that is not a number counts as 0.
     /// </summary>
     public void BetButton_Click(){
         StartCoroutine(DelayButton());
         int points = 0;
         double multipler = 1;
         if(!string.IsNullOrEmpty(textboxpoints.GetComponent<InputField>().text)){
-            points = int.Parse(textboxpoints.GetComponent<InputField>().text);
+            int.TryParse(textboxpoints.GetComponent<InputField>().text, out points);
         }
         if(!string.IsNullOrEmpty(textboxmultipler.GetComponent<InputField>().text)){
-            multipler = double.Parse(textboxmultipler.GetComponent<InputField>().text);
+            double.TryParse(textboxmultipler.GetComponent<InputField>().text, out multipler);
         }
         // The multiplier must be strictly above 1. The stake must be at least 10, within the held
         // points, and placed only while no curve is running.
@@ -495,7 +496,7 @@ public class CrashScript : MonoBehaviour {
         show_information = false;
         InformPanel.SetActive(false);
     }
-    void onAppliactionQuit(){
+    void OnApplicationQuit(){
         if(ws != null){
             if(ws.IsAlive && ws.ReadyState == WebSocketState.Open){
                 ws.CloseAsync();
@@ -503,6 +504,9 @@ public class CrashScript : MonoBehaviour {
         }
     }
     public void ProfilClick(){
+        if(!reconnect){
+            ws.CloseAsync();
+        }
         SceneManager.LoadScene("ProfileScene");
     }
 	void onUpdateAnimateAddPoint(Vector2 newEnd, Vector2 oldEnd, Vector2 newStart, Vector2 oldStart)

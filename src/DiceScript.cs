@@ -186,6 +186,7 @@ public class DiceScript : MonoBehaviour
             if (retry < 5)
             {
                 ws.Connect();
+                reconnect = false;
                 retry++;
                 yield return new WaitForSeconds(5);
             }

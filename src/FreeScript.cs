@@ -125,6 +125,7 @@ public class FreeScript : MonoBehaviour
             if (retry < 5)
             {
                 ws.Connect();
+                reconnect = false;
                 retry++;
                 yield return new WaitForSeconds(5);
             }

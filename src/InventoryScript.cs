@@ -128,6 +128,7 @@ public class InventoryScript : MonoBehaviour {
         while(!ws.IsAlive){
             if(retry < 5) { 
                 ws.Connect();
+                reconnect = false;
                 retry++;
                 yield return new WaitForSeconds(5f);
             }else{

@@ -163,7 +163,7 @@ public class JackpotScript : MonoBehaviour {
 		StartCoroutine(DelayButton());
 		int points = 0;
 		if(!textboxpoints.GetComponent<InputField>().text.IsNullOrEmpty()){
-			points = int.Parse(textboxpoints.GetComponent<InputField>().text);
+			int.TryParse(textboxpoints.GetComponent<InputField>().text, out points);
 		}
 		if(points > 0){
             if(points <= GlobalControl.Instance.User.points && !start_animation){
@@ -187,6 +187,7 @@ public class JackpotScript : MonoBehaviour {
         while(!ws.IsAlive){
             if(retry < 5) { 
                 ws.Connect();
+                reconnect = false;
                 retry++;
                 yield return new WaitForSeconds(5f);
             }else{
@@ -200,15 +201,15 @@ public class JackpotScript : MonoBehaviour {
 	private void Ws_OnMessage(object sender, MessageEventArgs e) {
         string json = e.Data;
 
-        if(json.Contains("get")){
+        if(json.Contains("\"prefix\":\"get\"")){
 			UserData data = JsonUtility.FromJson<UserData>(json);
 			SaveUser(data);
 			update_user = true;
-		}else if (json.Contains("confirm")){
+		}else if (json.Contains("\"prefix\":\"confirm\"")){
 			Confirm confirm = JsonUtility.FromJson<Confirm>(json);
 			yourbet+=confirm.points;
 			update_round = true;
-		}else if(json.Contains("start")){
+		}else if(json.Contains("\"prefix\":\"start\"")){
 			round = JsonUtility.FromJson<Round>(json);
 			timeRemaining = round.seconds;
 			timeMax = round.max_seconds;
@@ -216,7 +217,7 @@ public class JackpotScript : MonoBehaviour {
 			if(timeRemaining < timeMax) currentAmount = 100-100*timeRemaining/timeMax;
 			enable_buttons = true;
 			update_round = true;
-		}else if(json.Contains("end")){
+		}else if(json.Contains("\"prefix\":\"end\"")){
 			timeRemaining = 0f;
 			currentAmount = 100f;
 			round = JsonUtility.FromJson<Round>(json);
@@ -228,7 +229,7 @@ public class JackpotScript : MonoBehaviour {
 			disable_buttons = true;
 			restart = true;
 			start_animation = true;
-		}else if(json.Contains("update")){
+		}else if(json.Contains("\"prefix\":\"update\"")){
 			round = JsonUtility.FromJson<Round>(json);
 			update_round = true;
 		}else if(json == "failed"){
@@ -305,6 +306,7 @@ public class JackpotScript : MonoBehaviour {
     }
 
     public void ProfilClick(){
+		if(!reconnect) ws.CloseAsync();
 		SceneManager.LoadScene("ProfileScene");
 	}
 	private IEnumerator DelayButton() {

@@ -361,6 +361,7 @@ public class MineScript : MonoBehaviour
                 if (retry < 5)
                 {
                     ws.Connect();
+                    reconnect = false;
                     retry++;
                     yield return new WaitForSeconds(5f);
                 }

@@ -167,6 +167,7 @@ public class ReflinksScript : MonoBehaviour
             if (retry < 5)
             {
                 ws.Connect();
+                reconnect = false;
                 retry++;
                 yield return new WaitForSeconds(5f);
             }

@@ -295,6 +295,7 @@ public class RouletteScript : MonoBehaviour
             if (retry < 5)
             {
                 ws.Connect();
+                reconnect = false;
                 retry++;
                 yield return new WaitForSeconds(5);
             }
@@ -514,8 +515,8 @@ public class RouletteScript : MonoBehaviour
         int points = 0;
         if (!textboxpoints.text.IsNullOrEmpty())
         {
-            // int.Parse throws on text that is not a number or is too large.
-            points = int.Parse(textboxpoints.GetComponent<InputField>().text);
+            // Text that is not a number, or is too large, counts as 0.
+            int.TryParse(textboxpoints.GetComponent<InputField>().text, out points);
         }
 
         if (type == "clear")
@@ -651,11 +652,7 @@ public class RouletteScript : MonoBehaviour
         InformPanel.SetActive(false);
     }
 
-    /// <summary>
-    /// Unity calls only the method named OnApplicationQuit, so it does not call this method as
-    /// named.
-    /// </summary>
-    void onAppliactionQuit()
+    void OnApplicationQuit()
     {
         if ((ws != null) && (ws.IsAlive == true && ws.ReadyState == WebSocketState.Open))
         {
@@ -665,6 +662,10 @@ public class RouletteScript : MonoBehaviour
 
     public void ProfilClick()
     {
+        if (reconnect == false)
+        {
+            ws.CloseAsync();
+        }
         SceneManager.LoadScene("ProfileScene");
     }
 

@@ -198,6 +198,7 @@ public class ShopScript : MonoBehaviour {
         while (!ws.IsAlive) {
             if (retry < 5) {
                 ws.Connect();
+                reconnect = false;
                 retry++;
                 yield return new WaitForSeconds(5.0f);
             } else {

@@ -114,6 +114,20 @@ namespace Tests
 
         public static T Script<T>() where T : MonoBehaviour { return UnityEngine.Object.FindObjectOfType<T>(); }
         public static UserData User { get { return GlobalControl.Instance.User; } }
+        /// <summary>Takes a service off the server stand-in while the action runs, so that its connects fail.</summary>
+        public static void WithoutService(string type, Action action)
+        {
+            var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            var host = (WebSocketSharp.Server.WebSocketServer)typeof(GameServer).GetField("ws", flags).GetValue(Server);
+            host.RemoveWebSocketService("/" + type);
+            try { action(); }
+            finally
+            {
+                var create = typeof(GameServer).Assembly.GetType("GameServerStandIn.Services").GetMethod("Create");
+                host.AddWebSocketService("/" + type, () => (Service)create.Invoke(null, new object[] { type, Server }));
+            }
+        }
+
         public static WebSocketSharp.WebSocket Socket(MonoBehaviour script)
         {
             return (WebSocketSharp.WebSocket)script.GetType().GetField("ws", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(script);

@@ -53,6 +53,17 @@ namespace Tests
                 int expected = at >= 1.01 ? 10001 : 9900;
                 Assert.Equal(expected.ToString(), crash.points.text);
                 Assert.Equal(expected, s.ServerPoints);
+
+                WithoutService("Crash", () =>
+                {
+                    Socket(crash).Close();
+                    s.Game.Wait(1.5);
+                    Assert.False(crash.InformPanel.activeSelf);
+                });
+                s.Until(() => Socket(crash).ReadyState == WebSocketSharp.WebSocketState.Open, 8);
+                s.Run("call ProfilClick");
+                s.Game.Wait(1);
+                s.Until(() => Socket(crash).ReadyState == WebSocketSharp.WebSocketState.Closed);
             }
         }
 
@@ -97,7 +108,7 @@ namespace Tests
         [Fact]
         public void JackpotPotGoesToTheDrawnWinner()
         {
-            using (var s = Playing("Jackpot"))
+            using (var s = Playing("Jackpot", "Bridget"))
             {
                 var pot = Script<JackpotScript>();
                 UntilBettingOpens(s, "Jackpot");
@@ -121,6 +132,9 @@ namespace Tests
                 Assert.Equal(60, pot.panelavatars.transform.childCount);
                 Assert.Equal("10000", pot.points.text);
                 Assert.Equal(10000, s.ServerPoints);
+                s.Run("call ProfilClick");
+                s.Game.Wait(1);
+                s.Until(() => Socket(pot).ReadyState == WebSocketSharp.WebSocketState.Closed);
             }
         }
     }

@@ -119,9 +119,7 @@ namespace Tests
                 s.Run("call SendClick");
                 Assert.Equal("Tradelink must contain partner&token", s.Inform(inv.InformText, inv.InformPanel));
                 s.Run("type tradelink https://trade.example/new?partner=1&token=x");
-                var host = (WebSocketSharp.Server.WebSocketServer)typeof(GameServerStandIn.GameServer).GetField("ws", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Server);
-                host.RemoveWebSocketService("/Inventory");
-                try
+                WithoutService("Inventory", () =>
                 {
                     Socket(inv).Close();
                     s.Game.Wait(0.5);
@@ -130,12 +128,7 @@ namespace Tests
                     Assert.Equal("No connection.", inv.InformText.text);
                     Assert.True(inv.button.GetComponent<Button>().interactable);
                     s.Run("call InformButton");
-                }
-                finally
-                {
-                    var create = typeof(GameServerStandIn.GameServer).Assembly.GetType("GameServerStandIn.Services").GetMethod("Create");
-                    host.AddWebSocketService("/Inventory", () => (GameServerStandIn.Service)create.Invoke(null, new object[] { "Inventory", Server }));
-                }
+                });
                 s.Back();
                 s.Open("InventoryScene");
                 inv = Script<InventoryScript>();
