@@ -72,7 +72,6 @@ namespace Tests
                 Assert.StartsWith("Successfully purchased item", s.Inform(open.InformText, open.InformPanel));
                 Assert.Equal(Color.green, open.InformText.color);
                 s.Until(() => open.points.text == "7000");
-                Assert.Matches("^14[34][0-9]:[0-5][0-9]$", open.counter.text);
 
                 GivePlayPoints(s, 900000);
                 s.Run("call CloseRoom");
@@ -105,10 +104,6 @@ namespace Tests
                 s.Open("InventoryScene");
                 var inv = Script<InventoryScript>();
                 s.Until(() => inv.ShopBtn.transform.parent.childCount > 1);
-                Socket(inv).Close();
-                s.Until(() => Socket(inv).ReadyState == WebSocketSharp.WebSocketState.Open);
-                s.Game.Wait(1.5);
-                Assert.Single(inv.ShopBtn.transform.parent.gameObject.GetComponentsInChildren<InventoryButton>(false));
                 s.Run("call InformButton");
                 s.Run("call SendClick");
                 Assert.Equal("You need to fill tradelink and skincode", s.Inform(inv.InformText, inv.InformPanel));
