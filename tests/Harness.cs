@@ -128,6 +128,16 @@ namespace Tests
             }
         }
 
+        /// <summary>Leaves the scene by its profile button and waits for the script's socket to close.
+        /// The second of frames first: under Mono the asynchronous close sometimes starts late when frames
+        /// run at once after the click.</summary>
+        public void LeaveForProfile(MonoBehaviour script)
+        {
+            Run("call ProfilClick");
+            Game.Wait(1);
+            Until(() => Socket(script).ReadyState == WebSocketSharp.WebSocketState.Closed);
+        }
+
         public static WebSocketSharp.WebSocket Socket(MonoBehaviour script)
         {
             return (WebSocketSharp.WebSocket)script.GetType().GetField("ws", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(script);

@@ -61,9 +61,7 @@ namespace Tests
                     Assert.False(crash.InformPanel.activeSelf);
                 });
                 s.Until(() => Socket(crash).ReadyState == WebSocketSharp.WebSocketState.Open, 8);
-                s.Run("call ProfilClick");
-                s.Game.Wait(1);
-                s.Until(() => Socket(crash).ReadyState == WebSocketSharp.WebSocketState.Closed);
+                s.LeaveForProfile(crash);
             }
         }
 
@@ -132,9 +130,7 @@ namespace Tests
                 Assert.Equal(60, pot.panelavatars.transform.childCount);
                 Assert.Equal("10000", pot.points.text);
                 Assert.Equal(10000, s.ServerPoints);
-                s.Run("call ProfilClick");
-                s.Game.Wait(1);
-                s.Until(() => Socket(pot).ReadyState == WebSocketSharp.WebSocketState.Closed);
+                s.LeaveForProfile(pot);
             }
         }
     }

@@ -213,9 +213,7 @@ namespace Tests
                 var renamed = Script<ReflinksScript>();
                 s.Until(() => renamed.refcodetext.text == gets);
                 Assert.Equal(10800, User.points);
-                s.Run("call ProfilClick");
-                s.Game.Wait(1);
-                s.Until(() => Socket(renamed).ReadyState == WebSocketSharp.WebSocketState.Closed);
+                s.LeaveForProfile(renamed);
             }
         }
     }
