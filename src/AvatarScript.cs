@@ -133,7 +133,7 @@ public class AvatarScript : MonoBehaviour
         // else is shown to the player as it came.
         if (message.Contains("get"))
         {
-            UserData userdata = JsonUtility.FromJson<UserData>(message.ToString());
+            UserData userdata = JsonUtility.FromJson<UserData>(message);
             avek = userdata.click;
             SaveUser(userdata);
             information = "Successfully changed avatar";

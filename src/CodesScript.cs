@@ -124,7 +124,7 @@ public class CodesScript : MonoBehaviour
         string message = e.Data;
         if (message.Contains("get"))
         {
-            UserData userdata = JsonUtility.FromJson<UserData>(message.ToString());
+            UserData userdata = JsonUtility.FromJson<UserData>(message);
             SaveUser(userdata);
             // The points label is set in Update, not here, since this handler runs on the socket
             // thread.

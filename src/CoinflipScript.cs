@@ -196,20 +196,20 @@ public class CoinflipScript : MonoBehaviour
         string message = e.Data;
         if (message.Contains("\"prefix\":\"get\""))
         {
-            UserData userdata = JsonUtility.FromJson<UserData>(message.ToString());
+            UserData userdata = JsonUtility.FromJson<UserData>(message);
             SaveUser(userdata);
             update_user = true;
         }
         else if (message.Contains("\"prefix\":\"end\""))
         {
             disable_button = true;
-            Round round = JsonUtility.FromJson<Round>(message.ToString());
+            Round round = JsonUtility.FromJson<Round>(message);
             // The winner is matched by user name. On a win, the round's points are added to the
             // cached user right away, but the label is refreshed when the spin ends.
             if(round.winner_name == GlobalControl.Instance.User.name)
             {
                 UserData userdata = GlobalControl.Instance.User;
-                userdata.points += (int)round.points;
+                userdata.points += round.points;
                 SaveUser(userdata);
                 color = Color.green;
                 text = "You won!";

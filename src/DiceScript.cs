@@ -263,7 +263,7 @@ public class DiceScript : MonoBehaviour
 
         if (!textboxpoints.text.IsNullOrEmpty())
         {
-            int.TryParse(textboxpoints.GetComponent<InputField>().text, out bet);
+            int.TryParse(textboxpoints.text, out bet);
         }
 
         part_profit = (bet * normalized_value);
@@ -284,7 +284,7 @@ public class DiceScript : MonoBehaviour
 
         if (!textboxpoints.text.IsNullOrEmpty())
         {
-            int.TryParse(textboxpoints.GetComponent<InputField>().text, out bet);
+            int.TryParse(textboxpoints.text, out bet);
         }
 
         profit = bet * multipler;
@@ -310,7 +310,7 @@ public class DiceScript : MonoBehaviour
 
         if (!textboxpoints.text.IsNullOrEmpty())
         {
-            int.TryParse(textboxpoints.GetComponent<InputField>().text, out bet);
+            int.TryParse(textboxpoints.text, out bet);
         }
 
         if (type == "1/2")
@@ -537,7 +537,7 @@ public class DiceScript : MonoBehaviour
             for (int i = 0; i < numbers.Length; i++)
             {
                 GameObject sq = null;
-                sq = Instantiate(dice_prefab, new Vector2(0, 0), Quaternion.identity) as GameObject;
+                sq = Instantiate(dice_prefab, new Vector2(0, 0), Quaternion.identity);
 
                 if (sq != null)
                 {

@@ -26,7 +26,7 @@ public class GamesMenuScript : MonoBehaviour
             {
                 continue;
             }
-            GameObject newbtn = Instantiate(GameBtn) as GameObject;
+            GameObject newbtn = Instantiate(GameBtn);
 
             newbtn.SetActive(true);
             GameButton b = newbtn.GetComponent<GameButton>();

@@ -45,7 +45,7 @@ public class InventoryScript : MonoBehaviour {
 		Admob.ShowInterstitial();
 		SteamTradelink steamTradelink = LoadTradelink();
 		if(steamTradelink != null){
-			tradelink.GetComponent<InputField>().text = steamTradelink.trade_url.ToString();
+			tradelink.GetComponent<InputField>().text = steamTradelink.trade_url;
 		}
 		ws.Connect();
 	}
@@ -61,7 +61,7 @@ public class InventoryScript : MonoBehaviour {
 				if(ShopBtn.transform.parent.GetChild(i).gameObject != ShopBtn) Destroy(ShopBtn.transform.parent.GetChild(i).gameObject);
 			}
 			foreach(InventoryItem inv in inventory_items){
-				GameObject newContent = Instantiate(ShopBtn) as GameObject;
+				GameObject newContent = Instantiate(ShopBtn);
 				newContent.SetActive(true);
 				var inventorybtn = newContent.GetComponent<InventoryButton>();
 				inventorybtn.SetData(inv.skin, inv.classid, inv.assetid, inv.time, inv.hashcode);

@@ -258,7 +258,7 @@ public class LoginScript : MonoBehaviour
         loading = true;
         if (GlobalControl.Instance.User != null && !String.IsNullOrEmpty(GlobalControl.Instance.User.email) && !String.IsNullOrEmpty(GlobalControl.Instance.User.device_id) && !String.IsNullOrEmpty(GlobalControl.Instance.User.google_id) && !String.IsNullOrEmpty(GlobalControl.Instance.User.name) && !String.IsNullOrEmpty(GlobalControl.Instance.User.avatar_url))
         {
-            loginbutton.GetComponent<Button>().gameObject.SetActive(false);
+            loginbutton.SetActive(false);
         }
         else
         {

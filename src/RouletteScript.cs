@@ -448,15 +448,15 @@ public class RouletteScript : MonoBehaviour
                 // here.
                 if (numbers[i] > 0 && numbers[i] <= 7)
                 {
-                    obj = Instantiate(square_prefabs[0], new Vector2(0, 0), Quaternion.identity) as GameObject;
+                    obj = Instantiate(square_prefabs[0], new Vector2(0, 0), Quaternion.identity);
                 }
                 else if (numbers[i] > 7 & numbers[i] <= 14)
                 {
-                    obj = Instantiate(square_prefabs[2], new Vector2(0, 0), Quaternion.identity) as GameObject;
+                    obj = Instantiate(square_prefabs[2], new Vector2(0, 0), Quaternion.identity);
                 }
                 else if (numbers[i] == 0)
                 {
-                    obj = Instantiate(square_prefabs[1], new Vector2(0, 0), Quaternion.identity) as GameObject;
+                    obj = Instantiate(square_prefabs[1], new Vector2(0, 0), Quaternion.identity);
                 }
                 if (obj != null)
                 {
@@ -483,15 +483,15 @@ public class RouletteScript : MonoBehaviour
             GameObject obj = null;
             if (item > 0 && item <= 7)
             {
-                obj = Instantiate(circle_prefabs[0], new Vector2(0, 0), Quaternion.identity) as GameObject;
+                obj = Instantiate(circle_prefabs[0], new Vector2(0, 0), Quaternion.identity);
             }
             else if (item > 7 & item <= 14)
             {
-                obj = Instantiate(circle_prefabs[2], new Vector2(0, 0), Quaternion.identity) as GameObject;
+                obj = Instantiate(circle_prefabs[2], new Vector2(0, 0), Quaternion.identity);
             }
             else if (item == 0)
             {
-                obj = Instantiate(circle_prefabs[1], new Vector2(0, 0), Quaternion.identity) as GameObject;
+                obj = Instantiate(circle_prefabs[1], new Vector2(0, 0), Quaternion.identity);
             }
             if (obj != null)
             {
@@ -516,7 +516,7 @@ public class RouletteScript : MonoBehaviour
         if (!textboxpoints.text.IsNullOrEmpty())
         {
             // Text that is not a number, or is too large, counts as 0.
-            int.TryParse(textboxpoints.GetComponent<InputField>().text, out points);
+            int.TryParse(textboxpoints.text, out points);
         }
 
         if (type == "clear")
