@@ -8,8 +8,6 @@ public class ButtonShowRewardedVideo : ButtonBase {
         SetText("Show Rewarded Video");
     }
 
-    static System.Action<bool> ro;
-
     public override void OnClicked()
     {
         AdsManager.instance.ShowRewardedVideo((b) => { print("rewarded video success ? ===> " + b); });

@@ -536,8 +536,7 @@ public class DiceScript : MonoBehaviour
         {
             for (int i = 0; i < numbers.Length; i++)
             {
-                GameObject sq = null;
-                sq = Instantiate(dice_prefab, new Vector2(0, 0), Quaternion.identity);
+                GameObject sq = Instantiate(dice_prefab, new Vector2(0, 0), Quaternion.identity);
 
                 if (sq != null)
                 {

@@ -320,8 +320,7 @@ public class LoginScript : MonoBehaviour
             {
                 try
                 {
-                    UserData userdata = (UserData)bf.Deserialize(file);
-                    return userdata;
+                    return (UserData)bf.Deserialize(file);
                 }
                 catch (System.Runtime.Serialization.SerializationException)
                 {

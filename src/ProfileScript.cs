@@ -157,8 +157,7 @@ public class ProfileScript : MonoBehaviour
             BinaryFormatter bf = new BinaryFormatter();
             using (FileStream file = File.Open(Application.persistentDataPath + "/steaminfo.blt", FileMode.Open))
             {
-                SteamInfo loadedsteaminfo = (SteamInfo)bf.Deserialize(file);
-                return loadedsteaminfo;
+                return (SteamInfo)bf.Deserialize(file);
             }
         }
 
@@ -173,8 +172,7 @@ public class ProfileScript : MonoBehaviour
             BinaryFormatter bf = new BinaryFormatter();
             using (FileStream file = File.Open(Application.persistentDataPath + "/code.blt", FileMode.Open))
             {
-                Code lastscode = (Code)bf.Deserialize(file);
-                return lastscode;
+                return (Code)bf.Deserialize(file);
             }
         }
 

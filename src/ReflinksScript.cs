@@ -301,8 +301,7 @@ public class ReflinksScript : MonoBehaviour
 
     public void CollectButton_Click()
     {
-        int pts = 0;
-        pts = int.Parse(refpointstext.text);
+        int pts = int.Parse(refpointstext.text);
 
         if(pts>0)
         {

@@ -212,8 +212,6 @@ public class ShopScript : MonoBehaviour {
     private void Ws_OnError(object sender, WebSocketSharp.ErrorEventArgs e) {
     }
 
-    static Predicate<ServerData> rm;
-
     public void ButtonClicked(long assetid, Image image,int value) {
         current_item = assetid;
         current_value = value;

@@ -137,7 +137,7 @@ namespace GameServerStandIn
 
         public static string Json(object o) { return JsonConvert.SerializeObject(o); }
 
-        public static string UserJson(UserData a) { return Json(new UserData(a) { prefix = "get", trade_url = a.trade_url }); }
+        public static string UserJson(UserData a) { return Json(new UserData(a) { prefix = "get" }); }
 
         static readonly RandomNumberGenerator rng = RandomNumberGenerator.Create();
 
