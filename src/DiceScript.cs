@@ -341,7 +341,7 @@ public class DiceScript : MonoBehaviour
         }
         else if (type == "max")
         {
-            if (!start_animation && GlobalControl.Instance.User.points >= 100)
+            if (!start_animation && GlobalControl.Instance.User.points >= min_bet)
             {
                 if (GlobalControl.Instance.User.points > max_bet)
                 {
@@ -404,14 +404,14 @@ public class DiceScript : MonoBehaviour
             block = true;
             StartCoroutine(DelayButton());
 
-            if (bet > 10000)
+            if (bet > max_bet)
             {
                 information = "Max bet is 10000";
                 show_information = true;
                 return;
             }
 
-            if (bet < 100)
+            if (bet < min_bet)
             {
                 information = "Min bet is 100";
                 show_information = true;
