@@ -21,7 +21,7 @@ public class AvatarScript : MonoBehaviour
     bool reconnect;
     int retry;
     Sprite[] avatars_sprites;
-    int avek;
+    int avatar_id;
     public GameObject AdblockDetectorPanel;
 
     void Awake()
@@ -63,7 +63,7 @@ public class AvatarScript : MonoBehaviour
         {
             // The server's click value indexes the sprites loaded from Resources/avatars, so it
             // must lie within that array.
-            avatar.sprite = avatars_sprites[avek];
+            avatar.sprite = avatars_sprites[avatar_id];
             InformText.text = information;
             InformPanel.SetActive(true);
         }
@@ -83,11 +83,11 @@ public class AvatarScript : MonoBehaviour
     public void AvatarClick(int id)
     {
         Admob.ShowInterstitial();
-        string desc = JsonUtility.ToJson(new UserData(GlobalControl.Instance.User) { prefix = "change_avatar", click = id });
+        string message = JsonUtility.ToJson(new UserData(GlobalControl.Instance.User) { prefix = "change_avatar", click = id });
         // The request is not sent while a close is pending, and it is not queued for later.
         if (!reconnect)
         {
-            ws.Send(desc);
+            ws.Send(message);
         }
     }
 
@@ -134,7 +134,7 @@ public class AvatarScript : MonoBehaviour
         if (message.Contains("get"))
         {
             UserData userdata = JsonUtility.FromJson<UserData>(message);
-            avek = userdata.click;
+            avatar_id = userdata.click;
             SaveUser(userdata);
             information = "Successfully changed avatar";
             show_information = true;

@@ -160,14 +160,14 @@ public class CodesScript : MonoBehaviour
         {
             // The ad is shown before the code is sent, on every non-empty submit.
             Admob.ShowInterstitial();
-            string desc = JsonUtility.ToJson(new UserData(GlobalControl.Instance.User)
+            string message = JsonUtility.ToJson(new UserData(GlobalControl.Instance.User)
             {
                 prefix = "bltcode",
                 bltcode = code
             });
             if (!reconnect)
             {
-                ws.Send(desc);
+                ws.Send(message);
             }
         }
     }

@@ -309,10 +309,10 @@ public class CoinflipScript : MonoBehaviour
                 }
                 if (!reconnect)
                 {
-                    string desc = JsonUtility.ToJson(user);
+                    string message = JsonUtility.ToJson(user);
                     if (!reconnect)
                     {
-                        ws.Send(desc);
+                        ws.Send(message);
                     }
                 }
             }

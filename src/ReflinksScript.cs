@@ -140,11 +140,11 @@ public class ReflinksScript : MonoBehaviour
                 UserData userdata = GlobalControl.Instance.User;
                 userdata.prefix = "getinfo";
 
-                string j = JsonUtility.ToJson(userdata);
+                string message = JsonUtility.ToJson(userdata);
 
                 if (!reconnect)
                 {
-                    ws.Send(j);
+                    ws.Send(message);
                 }
             }
         }
@@ -253,11 +253,11 @@ public class ReflinksScript : MonoBehaviour
             userdata.prefix = "usecode";
             userdata.refcode = code;
 
-            string j = JsonUtility.ToJson(userdata);
+            string message = JsonUtility.ToJson(userdata);
 
             if (!reconnect)
             {
-                ws.Send(j);
+                ws.Send(message);
             }
         }
     }
@@ -283,11 +283,11 @@ public class ReflinksScript : MonoBehaviour
                 userdata.prefix = "createref";
                 userdata.refcode = code;
 
-                string j = JsonUtility.ToJson(userdata);
+                string message = JsonUtility.ToJson(userdata);
 
                 if (!reconnect)
                 {
-                    ws.Send(j);
+                    ws.Send(message);
                 }
             }
             else
@@ -310,11 +310,11 @@ public class ReflinksScript : MonoBehaviour
             UserData userdata = new UserData(GlobalControl.Instance.User);
             userdata.prefix = "collect";
 
-            string j = JsonUtility.ToJson(userdata);
+            string message = JsonUtility.ToJson(userdata);
 
             if (!reconnect)
             {
-                ws.Send(j);
+                ws.Send(message);
             }
         }
         else

@@ -559,10 +559,10 @@ public class RouletteScript : MonoBehaviour
                     {
                         // The balance is not reduced here; the bet counts only once the server
                         // sends a "confirm" message.
-                        var messageObj = JsonUtility.ToJson(new UserData(GlobalControl.Instance.User) { prefix = "bet", points = points, color = "red" });
+                        var message = JsonUtility.ToJson(new UserData(GlobalControl.Instance.User) { prefix = "bet", points = points, color = "red" });
                         if (reconnect == false)
                         {
-                            ws.Send(messageObj);
+                            ws.Send(message);
                         }
                     }
                     else
@@ -587,10 +587,10 @@ public class RouletteScript : MonoBehaviour
                 {
                     if (points <= GlobalControl.Instance.User.points)
                     {
-                        var messageObj = JsonUtility.ToJson(new UserData(GlobalControl.Instance.User) { prefix = "bet", points = points, color = "green" });
+                        var message = JsonUtility.ToJson(new UserData(GlobalControl.Instance.User) { prefix = "bet", points = points, color = "green" });
                         if (reconnect == false)
                         {
-                            ws.Send(messageObj);
+                            ws.Send(message);
                         }
                     }
                     else
@@ -615,10 +615,10 @@ public class RouletteScript : MonoBehaviour
                 {
                     if (points <= GlobalControl.Instance.User.points)
                     {
-                        var messageObj = JsonUtility.ToJson(new UserData(GlobalControl.Instance.User) { prefix = "bet", points = points, color = "black" });
+                        var message = JsonUtility.ToJson(new UserData(GlobalControl.Instance.User) { prefix = "bet", points = points, color = "black" });
                         if (reconnect == false)
                         {
-                            ws.Send(messageObj);
+                            ws.Send(message);
                         }
                         StartCoroutine(DelayButton());
                     }

@@ -187,10 +187,10 @@ public class ScratchScript : MonoBehaviour
         // A ticket costs 500 points; the local balance is checked but not reduced here.
         if (GlobalControl.Instance.User.points >= 500)
         {
-            var messageObj = JsonUtility.ToJson(new UserData(GlobalControl.Instance.User) { prefix = "create", points = 500 });
+            var message = JsonUtility.ToJson(new UserData(GlobalControl.Instance.User) { prefix = "create", points = 500 });
             if(reconnect == false)
             {
-                ws.Send(messageObj);
+                ws.Send(message);
             }            
         }
         else
@@ -215,10 +215,10 @@ public class ScratchScript : MonoBehaviour
             show_information = true;
             return;
         }
-        var messageObj = JsonUtility.ToJson(new UserData(GlobalControl.Instance.User) { prefix = "click", click = click });
+        var message = JsonUtility.ToJson(new UserData(GlobalControl.Instance.User) { prefix = "click", click = click });
         if(reconnect == false)
         {
-            ws.Send(messageObj);
+            ws.Send(message);
         }
     }
 

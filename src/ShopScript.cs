@@ -111,11 +111,11 @@ public class ShopScript : MonoBehaviour {
                     break;
                 }
                 if (!gun.sold) {
-                    GameObject k = Instantiate(ShopBtn);
-                    k.SetActive(true);
-                    ShopButton shopButton = k.GetComponent<ShopButton>();
+                    GameObject newbtn = Instantiate(ShopBtn);
+                    newbtn.SetActive(true);
+                    ShopButton shopButton = newbtn.GetComponent<ShopButton>();
                     shopButton.SetData(gun.skin, gun.classid, gun.assetid,gun.value);
-                    k.transform.SetParent(ShopBtn.transform.parent, false);
+                    newbtn.transform.SetParent(ShopBtn.transform.parent, false);
                     i++;
                 }
             }
