@@ -444,8 +444,8 @@ public class RouletteScript : MonoBehaviour
             for (int i = 0; i < numbers.Length; i++)
             {
                 GameObject obj = null;
-                // The single & on line 405 still evaluates both sides, which gives the same result
-                // here.
+                // The single & in the 8-14 test still evaluates both sides, which gives the same
+                // result here.
                 if (numbers[i] > 0 && numbers[i] <= 7)
                 {
                     obj = Instantiate(square_prefabs[0], new Vector2(0, 0), Quaternion.identity);
