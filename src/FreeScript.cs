@@ -1,4 +1,5 @@
 using System.Collections;
+using TalroDor.Ads;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -33,9 +34,9 @@ public class FreeScript : MonoBehaviour
     }
     void Start()
     {
-        if (TalroDor.Ads.Singleton<TalroDor.Ads.AdsManager>.instance.IsReadyRewardedVideo())
+        if (AdsManager.instance.IsReadyRewardedVideo())
         {
-            TalroDor.Ads.Singleton<TalroDor.Ads.AdsManager>.instance.ShowRewardedVideo(delegate (bool success)
+            AdsManager.instance.ShowRewardedVideo(delegate (bool success)
             {
                 if (success)
                 {

@@ -143,16 +143,16 @@ public class ScratchScript : MonoBehaviour
                 {
                     if (round.click_map[i] == 1)
                     {
-                        panels[i].GetComponent<UnityEngine.UI.Image>().color = Color.green;
-                        UnityEngine.UI.Image img = buttons[i].GetComponentInChildren<UnityEngine.UI.Image>();
+                        panels[i].GetComponent<Image>().color = Color.green;
+                        Image img = buttons[i].GetComponentInChildren<Image>();
                         Color temp = img.color;
                         temp.a = 0f;
                         img.color = temp;
                     }
                     else
                     {
-                        panels[i].GetComponent<UnityEngine.UI.Image>().color = Color.red;
-                        UnityEngine.UI.Image img = buttons[i].GetComponentInChildren<UnityEngine.UI.Image>();
+                        panels[i].GetComponent<Image>().color = Color.red;
+                        Image img = buttons[i].GetComponentInChildren<Image>();
                         Color temp = img.color;
                         temp.a = 0f;
                         img.color = temp;
@@ -162,16 +162,16 @@ public class ScratchScript : MonoBehaviour
                 {
                     if (round.click_map[i] == 1)
                     {
-                        panels[i].GetComponent<UnityEngine.UI.Image>().color = Color.green;
-                        UnityEngine.UI.Image img = buttons[i].GetComponentInChildren<UnityEngine.UI.Image>();
+                        panels[i].GetComponent<Image>().color = Color.green;
+                        Image img = buttons[i].GetComponentInChildren<Image>();
                         Color temp = img.color;
                         temp.a = 0f;
                         img.color = temp;
                     }
                     else
                     {
-                        panels[i].GetComponent<UnityEngine.UI.Image>().color = Color.red;
-                        UnityEngine.UI.Image img = buttons[i].GetComponentInChildren<UnityEngine.UI.Image>();
+                        panels[i].GetComponent<Image>().color = Color.red;
+                        Image img = buttons[i].GetComponentInChildren<Image>();
                         Color temp = img.color;
                         temp.a = 1f;
                         img.color = temp;
