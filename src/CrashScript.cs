@@ -303,9 +303,8 @@ public class CrashScript : MonoBehaviour {
             reset_graph = true;
             timeRemaining = 0;
             round = JsonUtility.FromJson<Round>(message);
-            // Parsing the double's string form gives the float used by the curve and by the crash
-            // text.
-            crashAt = float.Parse(round.crash.ToString());
+            // The curve and the crash text use the crash value as a float.
+            crashAt = (float)round.crash;
             textcrash = "Crashed\n@ " + crashAt+"x";
             if(crashAt < 2){
                 color = Color.red;

@@ -498,7 +498,7 @@ public class DiceScript : MonoBehaviour
         }
 
         float part_distance = panel.transform.localPosition.y - winningnumber_position.y;
-        double distance = Convert.ToDouble(part_distance);
+        double distance = part_distance;
         distance = Math.Sqrt(Math.Pow(distance, 2));
 
         if (distance < 1600 && distance > 60)

@@ -108,7 +108,7 @@ public class JackpotScript : MonoBehaviour {
 				panelcircle.SetActive(false);
 				panelwinner.SetActive(true);
 				float distance = panelavatars.transform.localPosition.x - win_number_position.x;
-				double temp_distance = System.Convert.ToDouble(distance);
+				double temp_distance = distance;
 				temp_distance = System.Math.Sqrt(System.Math.Pow(temp_distance, 2.0));
 				if(temp_distance < 1600 && temp_distance > 50){
 					speed = System.Convert.ToSingle(temp_distance);

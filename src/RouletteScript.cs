@@ -153,7 +153,7 @@ public class RouletteScript : MonoBehaviour
                     restart = false;                    
                 }
                 var distance = roulette_numbers_panel.transform.localPosition.x - win_number_position.x;
-                double distance_double = Convert.ToDouble(distance);
+                double distance_double = distance;
                 // Squaring and then taking the root gives the absolute distance; Math.Abs would
                 // give the same value.
                 distance_double = Math.Sqrt(Math.Pow(distance_double, 2));
