@@ -497,8 +497,7 @@ public class DiceScript : MonoBehaviour
             winningnumber_position = win_fourthnumber_position;
         }
 
-        float part_distance = panel.transform.localPosition.y - winningnumber_position.y;
-        double distance = part_distance;
+        double distance = panel.transform.localPosition.y - winningnumber_position.y;
         distance = Math.Sqrt(Math.Pow(distance, 2));
 
         if (distance < 1600 && distance > 60)

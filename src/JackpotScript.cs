@@ -107,14 +107,13 @@ public class JackpotScript : MonoBehaviour {
 				}
 				panelcircle.SetActive(false);
 				panelwinner.SetActive(true);
-				float distance = panelavatars.transform.localPosition.x - win_number_position.x;
-				double temp_distance = distance;
-				temp_distance = System.Math.Sqrt(System.Math.Pow(temp_distance, 2.0));
-				if(temp_distance < 1600 && temp_distance > 50){
-					speed = System.Convert.ToSingle(temp_distance);
+				double distance = panelavatars.transform.localPosition.x - win_number_position.x;
+				distance = System.Math.Sqrt(System.Math.Pow(distance, 2.0));
+				if(distance < 1600 && distance > 50){
+					speed = System.Convert.ToSingle(distance);
 				}
 				panelavatars.transform.localPosition = Vector2.MoveTowards(panelavatars.transform.localPosition, win_number_position, speed * Time.deltaTime);
-				if(temp_distance == 0){
+				if(distance == 0){
 					yourbet = 0;
 					TextPoints.text = "0";
 					inputyourbet.text = "0";

@@ -152,22 +152,21 @@ public class RouletteScript : MonoBehaviour
                     speed = 1600f;
                     restart = false;                    
                 }
-                var distance = roulette_numbers_panel.transform.localPosition.x - win_number_position.x;
-                double distance_double = distance;
+                double distance = roulette_numbers_panel.transform.localPosition.x - win_number_position.x;
                 // Squaring and then taking the root gives the absolute distance; Math.Abs would
                 // give the same value.
-                distance_double = Math.Sqrt(Math.Pow(distance_double, 2));
+                distance = Math.Sqrt(Math.Pow(distance, 2));
                 // Speed slows down as the strip gets near the target; at 1600 px or more it stays
                 // at full speed, and at 30 px or less it keeps the last speed so it does not
                 // crawl.
-                if (distance_double < 1600 && distance_double > 30)
+                if (distance < 1600 && distance > 30)
                 {
-                    speed = Convert.ToSingle(distance_double);
+                    speed = Convert.ToSingle(distance);
                 }
                 roulette_numbers_panel.transform.localPosition = Vector2.MoveTowards(roulette_numbers_panel.transform.localPosition, win_number_position, speed * Time.deltaTime);
                 // The check is made before the frame's move, so bets are reset on the frame after
                 // the strip reaches the target.
-                if (distance_double == 0)
+                if (distance == 0)
                 {
                     red_bet = 0;
                     green_bet = 0;
