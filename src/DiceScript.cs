@@ -254,26 +254,26 @@ public class DiceScript : MonoBehaviour
 
     private void TextBoxChange()
     {
-        double normalized_value;
-        double part_profit;
+        double slider_multipler;
+        double payout;
         double profit;
         int bet = 0;
 
-        normalized_value = Math.Round(1f / Slider.value, 2);
+        slider_multipler = Math.Round(1f / Slider.value, 2);
 
         if (!textboxpoints.text.IsNullOrEmpty())
         {
             int.TryParse(textboxpoints.text, out bet);
         }
 
-        part_profit = (bet * normalized_value);
-        profit = (int)(part_profit - bet);
+        payout = (bet * slider_multipler);
+        profit = (int)(payout - bet);
 
         ProfitText.text = profit.ToString();
     }
     private void SliderChange()
     {
-        double profit;
+        double payout;
         int bet = 0;
 
         multipler = Math.Round(1f / Slider.value, 2);
@@ -287,9 +287,9 @@ public class DiceScript : MonoBehaviour
             int.TryParse(textboxpoints.text, out bet);
         }
 
-        profit = bet * multipler;
+        payout = bet * multipler;
 
-        ProfitText.text = ((int)(profit - bet)).ToString();
+        ProfitText.text = ((int)(payout - bet)).ToString();
 
         if (under)
         {
