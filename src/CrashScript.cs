@@ -417,9 +417,9 @@ public class CrashScript : MonoBehaviour {
 			if (pointVec.x > graph.xAxis.AxisMaxValue)
 			{
 				addPointAnimTimeline = 0;
-				var oldEnd = new Vector2(series1.pointValues[series1.pointValues.Count - 1].x, series1.pointValues[series1.pointValues.Count - 1].y);
-				var newStart = new Vector2(series1.pointValues[1].x, series1.pointValues[1].y);
-				var oldStart = new Vector2(series1.pointValues[0].x, series1.pointValues[0].y);
+				var oldEnd = series1.pointValues[series1.pointValues.Count - 1];
+				var newStart = series1.pointValues[1];
+				var oldStart = series1.pointValues[0];
 
 				WMG_Anim.animFloatCallbacks(
                     () => addPointAnimTimeline,
